@@ -145,16 +145,18 @@ namespace Selbedex.AdvInstVSIntegration
             var target = AddTarget(aBuildTargetName);
             var task = target.AddTask("Error");
             task.SetParameter("Text", kBuildTargetErrorText);
+            target.ContainingProject.Save();
         }
 
         /// <summary>
-        /// No Save is called here; the added target is persisted only if the opened root element is
-        /// saved later.
+        /// The added target is saved at once, whether or not the imports need an upgrade.
         /// </summary>
         private ProjectTargetElement AddTarget(string aTargetName)
         {
             var root = ProjectRootElement.Open(mProjectFile);
-            return root.AddTarget(aTargetName);
+            var target = root.AddTarget(aTargetName);
+            root.Save();
+            return target;
         }
     }
 }
