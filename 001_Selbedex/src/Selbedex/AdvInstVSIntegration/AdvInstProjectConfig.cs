@@ -129,7 +129,7 @@ namespace Selbedex.AdvInstVSIntegration
                 // Left empty because the process is attached to by id rather than started from an
                 // executable.
                 debugTargetInfo.bstrExe = string.Empty;
-                debugTargetInfo.fSendToOutputWindow = 1;
+                debugTargetInfo.fSendToOutputWindow = true;
                 debugTargetInfo.dlo = (uint)DEBUG_LAUNCH_OPERATION.DLO_AlreadyRunning;
                 // 0x00000020 The process that will be debugged is already running. Launch the debug engines and attach them to the process.
                 // 0x00000008 IDebugPort2::LaunchSuspended should report events in the same manner as regular (ie, it should not suspend on entry points where it would not suspend on a launch)  

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using Advinst.Interop;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.View;
-using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModels;
 using Selbedex.AdvInstVSIntegration.Properties;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using Selbedex.AdvInstVSIntegration.VsPackage.Utils;
@@ -96,7 +95,7 @@ namespace Selbedex.AdvInstVSIntegration
             if (AdvinstLicenseUtil.RunsExpressMode)
             {
                 AdvinstProject.Save(Url);
-                AdvinstProject.Type = AdvinstProjectLicenseType.ptProfessional;
+                AdvinstProject.Type = AdvinstProjectLicenseType.ADVINST_LICENSE_TYPE_PROFESSIONAL;
             }
 
             var importer = ((IServiceProvider)aRootNode.Package).GetService(typeof(SAdvInstImporter)) as IAdvInstImporter;
@@ -120,7 +119,7 @@ namespace Selbedex.AdvInstVSIntegration
                 var lproj = new AdvinstCoreClass();
                 var ltype = AdvinstLicenseUtil.GetProjectTypeFromString(lproj.LicenseInfo.Type);
 
-                if (AdvinstProject.Type != AdvinstProjectLicenseType.ptProfessional)
+                if (AdvinstProject.Type != AdvinstProjectLicenseType.ADVINST_LICENSE_TYPE_PROFESSIONAL)
                 {
                     AdvinstProject.Save(Url);
                     AdvinstProject.Type = AdvinstProjectLicenseType.ptUwpAppXPackage;

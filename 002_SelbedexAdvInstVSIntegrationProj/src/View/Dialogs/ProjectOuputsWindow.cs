@@ -238,8 +238,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                             {
                                 Project = lProjectDTE,
                                 Reason = lOutput.IsChecked
-                                            ? ProjectOutputChangeEventArgs.ChangeReason.ITEM_ADDED
-                                            : ProjectOutputChangeEventArgs.ChangeReason.ITEM_REMOVED,
+                                            ? ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputAdded
+                                            : ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputRemoved,
                                 CreateShortcut = lOutput.CreateShortcut,
                                 OutputName = lOutput.OutputName,
                                 PublishProfile = lOutput is PublishProjectOutputGroupNode

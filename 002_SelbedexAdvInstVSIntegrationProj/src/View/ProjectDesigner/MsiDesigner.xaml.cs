@@ -3,10 +3,7 @@ using System.Windows.Controls;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner.FilesAndFolders;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.FilesAndFolders;
-using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.InstallDialogs;
-using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.ProductDetails;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.Uwp;
-using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.InstallParameters;
 
 namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner
 {

@@ -283,7 +283,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
 
             DTE dte = aServiceProvider.GetService(typeof(DTE)) as DTE;
             // Zero when DTE is unavailable, so callers can fall back to no owner window.
-            return dte == null ? IntPtr.Zero : new IntPtr(dte.MainWindow.HWnd);
+            return dte == null ? IntPtr.Zero : dte.MainWindow.HWnd;
         }
 
         #endregion VS Utils

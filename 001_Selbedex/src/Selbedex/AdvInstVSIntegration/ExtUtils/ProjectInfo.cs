@@ -56,4 +56,20 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             FilePath = aFilePath;
         }
     }
+
+    /// <summary>
+    /// One detected project with its output groups, in the order they were detected.
+    /// </summary>
+    public class VsProjInfo
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public bool CreateShortcut { get; set; }
+        public IDictionary<string, IEnumerable<string>> Groups { get; private set; }
+
+        public VsProjInfo()
+        {
+            Groups = new Dictionary<string, IEnumerable<string>>();
+        }
+    }
 }

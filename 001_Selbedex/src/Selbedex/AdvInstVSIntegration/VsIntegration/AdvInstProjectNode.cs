@@ -1,6 +1,6 @@
 using Advinst.Interop;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
-using Selbedex.AdvInstVSIntegration.ExtUtils.AIPathFromRegistry;
+using static Selbedex.AdvInstVSIntegration.ExtUtils.AIPathFromRegistry;
 using Selbedex.AdvInstVSIntegration.Properties;
 using EnvDTE;
 using EnvDTE80;

@@ -19,4 +19,6 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
             NewValue = aNewValue;
         }
     }
+
+    public delegate void AdvinstStateEventHandler(object sender, StateChangedEventArgs e);
 }

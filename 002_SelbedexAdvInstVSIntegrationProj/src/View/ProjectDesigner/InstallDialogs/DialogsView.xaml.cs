@@ -1,14 +1,11 @@
 using Selbedex.AdvInstVSIntegration.ExtUtils;
-using Selbedex.AdvInstVSIntegration.Model;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner;
-using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.InstallDialogs;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using WPFFolderBrowser;
 
 namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner.InstallDialogs
 {

@@ -14,9 +14,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     /// </summary>
     public class AdvInstConvertCmd
     {
-        private IServiceProvider mServiceProvider;
+        private System.IServiceProvider mServiceProvider;
 
-        public AdvInstConvertCmd(IServiceProvider aServiceProvider)
+        public AdvInstConvertCmd(System.IServiceProvider aServiceProvider)
         {
             this.mServiceProvider = aServiceProvider;
 

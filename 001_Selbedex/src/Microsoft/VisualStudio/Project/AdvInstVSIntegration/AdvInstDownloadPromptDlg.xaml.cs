@@ -26,7 +26,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         {
             get
             {
-                return Imaging.CreateBitmapSourceFromHBitmap(mThemedImage.GetHbitmap(System.Drawing.Color.Transparent), IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(mThemedImage.GetHbitmap(System.Drawing.Color.Transparent), IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
             }
         }
 

@@ -102,7 +102,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                         {
                             // Accepting the prompt changes the project's license type before
                             // signing is enabled, so later reads see the Professional level.
-                            mDataProvider.AdvinstProject.Type = AdvinstProjectLicenseType.ProjectLicenseType_Professional;
+                            mDataProvider.AdvinstProject.Type = AdvinstProjectLicenseType.ADVINST_LICENSE_TYPE_PROFESSIONAL;
                         }
                     }
                 }

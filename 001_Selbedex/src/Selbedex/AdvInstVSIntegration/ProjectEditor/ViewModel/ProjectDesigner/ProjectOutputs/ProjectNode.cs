@@ -1,5 +1,4 @@
 using Advinst.Interop;
-using Selbedex.AdvInstVSIntegration.View.ExtUi;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

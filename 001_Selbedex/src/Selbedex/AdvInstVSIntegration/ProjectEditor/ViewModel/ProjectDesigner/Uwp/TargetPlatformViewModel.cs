@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using Selbedex.AdvInstVSIntegration.Properties;
-using Selbedex.AdvInstVSIntegration.ViewModel;
 
 namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.Uwp
 {

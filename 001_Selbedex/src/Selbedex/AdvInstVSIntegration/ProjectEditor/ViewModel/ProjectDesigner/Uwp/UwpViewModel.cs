@@ -1,7 +1,5 @@
 using Advinst.Interop;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
-using Selbedex.AdvInstVSIntegration.View.ExtUi;
-using Selbedex.AdvInstVSIntegration.ViewModel.ProjectNavigator;
 using Selbedex.AdvInstVSIntegration.Properties;
 using System;
 using System.ComponentModel;
@@ -128,7 +126,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
         {
             get
             {
-                return new ViewCommand(p => Process.Start(Properties.AppResources.InfoUwpUrl));
+                return new ViewCommand(p => Process.Start(AppResources.InfoUwpUrl));
             }
         }
 

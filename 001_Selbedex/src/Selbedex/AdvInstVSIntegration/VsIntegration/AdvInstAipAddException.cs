@@ -1,0 +1,16 @@
+using System;
+
+namespace Selbedex.AdvInstVSIntegration.VsIntegration
+{
+    /// <summary>
+    /// Raised when a pasted or dropped file can't become the project's installer file.
+    /// </summary>
+    [Serializable]
+    public class AdvInstAipAddException : IntegrationException
+    {
+        public AdvInstAipAddException(string aMessage)
+            : base(aMessage)
+        {
+        }
+    }
+}
