@@ -135,7 +135,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// <returns></returns>
         public override int GetSupportedPlatformNames(uint celt, string[] names, uint[] actual)
         {
-            actual = null;
+            if (actual != null && actual.Length > 0) actual[0] = 0;
             names = null;
             return VSConstants.S_OK;
         }

@@ -52,7 +52,7 @@ namespace Selbedex.AdvInstVSIntegration
     {
         #region static methods
 
-        public static AIPathFromRegistry.AdvinstState AdvinstSolutionState;
+        public static AIPathFromRegistry.AdvinstState AdvinstSolutionState = AIPathFromRegistry.AdvinstState.NotInstalled;
 
         #endregion
 

@@ -79,8 +79,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner
         /// </summary>
         private static void ShowHelpTopic(string aTopicUrl)
         {
-            // Plain concatenation, so the root path must already end with a separator.
-            string localHelpFile = string.Format("{0}{1}", AIPathFromRegistry.GetLatestVerRootPath(), AdvInstHelpFile);
+            string localHelpFile = Path.Combine(AIPathFromRegistry.GetLatestVerRootPath(), AdvInstHelpFile);
 
             if (File.Exists(localHelpFile))
             {

@@ -36,8 +36,8 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             {
                 if (string.Compare(item.Kind, EnvDTE.Constants.vsProjectItemKindPhysicalFile, System.StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    // FileNames is indexed from 0 here, across FileCount entries for each item.
-                    for (short i = 0; i < item.FileCount; i++)
+                    // FileNames is indexed from 1 to FileCount for each item.
+                    for (short i = 1; i <= item.FileCount; i++)
                     {
                         wxsFile.Add(item.FileNames[i]);
                     }

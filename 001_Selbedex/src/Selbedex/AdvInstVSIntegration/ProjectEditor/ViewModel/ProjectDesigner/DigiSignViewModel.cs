@@ -24,7 +24,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         /// Open-file dialog filter as pairs of label|pattern; the first entry lists every accepted
         /// extension so one choice covers all of them.
         /// </summary>
-        private const string kCertFilter = "All Supported Files|*.cer;*.pfx;p12|"
+        private const string kCertFilter = "All Supported Files|*.cer;*.pfx;*.p12|"
                                               + "X509 Certificates (*.cer)|*.cer|"
                                               + "Personal Information Exchange PKCS #12 Certificate (*.pfx)|*.pfx|"
                                               + "Personal Information Exchange PKCS #12 Certificate (*.p12)|*.p12";

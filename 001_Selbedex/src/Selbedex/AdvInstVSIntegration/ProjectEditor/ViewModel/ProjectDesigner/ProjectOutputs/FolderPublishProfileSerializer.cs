@@ -61,9 +61,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
                     }
 
                     // reevaluate using specified or configured project properties
-                    if (aConfig != null)
+                    if (!string.IsNullOrEmpty(aConfig))
                         project.SetProperty(kPropConfiguration, aConfig);
-                    if (aPlatform != null)
+                    if (!string.IsNullOrEmpty(aPlatform))
                         project.SetProperty(kPropPlatform, aPlatform);
 
                     project.ReevaluateIfNecessary();

@@ -159,7 +159,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
             {
                 // Only the first file of the item is taken; IsPublishProfile already requires
                 // exactly one.
-                return new List<string>() { aRoot.FileNames[0] };
+                return new List<string>() { aRoot.FileNames[1] };
             }
 
             List<string> result = new List<string>();

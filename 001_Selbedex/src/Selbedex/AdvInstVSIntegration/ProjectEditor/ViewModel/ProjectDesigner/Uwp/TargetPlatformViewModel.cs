@@ -152,7 +152,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
                         // the last one shows this error rather than silently leaving the package
                         // with no target.
                         if (mRevertUncheck())
-                            return AppResources.MsgAdvinstAipExists;
+                            return AppResources.MsgUwpPlatformConstraint;
                         break;
                     case "MinVersion":
                         if (!MinVersion.IsValidVersion())
