@@ -122,7 +122,7 @@ namespace Selbedex.AdvInstVSIntegration
                 if (AdvinstProject.Type != AdvinstProjectLicenseType.ADVINST_LICENSE_TYPE_PROFESSIONAL)
                 {
                     AdvinstProject.Save(Url);
-                    AdvinstProject.Type = AdvinstProjectLicenseType.ptUwpAppXPackage;
+                    AdvinstProject.Type = AdvinstProjectLicenseType.ADVINST_LICENSE_TYPE_UWP_APPX_PACKAGE;
                 }
 
                 var projectPath = aRootNode.GetProjectProperty("ImportPath", false);
