@@ -41,6 +41,7 @@ namespace Selbedex.AdvInstVSIntegration
         private bool mBackgroundSolutionLoading;
         private string mCurrentConfiguration;
         private string mCurrentPlatform;
+        private uint mSolutionEventsCookie;
 
         private bool IsAipFile
         {
@@ -48,6 +49,33 @@ namespace Selbedex.AdvInstVSIntegration
         }
 
         public DTE Dte { get; private set; }
+
+        /// <summary>
+        /// The node joins its project here: the outputs manager and the reference container, the
+        /// DTE configuration and platform events, the file watch, the build action, the engine
+        /// state of the project and the solution events.
+        /// </summary>
+        public AdvInstProjectFileNode(ProjectNode aRoot, ProjectElement aElement)
+            : base(aRoot, aElement)
+        {
+            var rootNode = (AdvInstProjectNode)aRoot;
+            mAdvinstReferenceContainer = (AdvinstReferenceContainerNode)rootNode.GetReferenceContainer();
+            Dte = GetService(typeof(DTE)) as DTE;
+            Solution = GetService(typeof(SVsSolution)) as IVsSolution;
+            mOutputsManager = new AdvInstProjectOutputsManager(Url, rootNode.Site, this);
+            mOutputsManager.ProjectOutputChanged += ProjectOutputChangeEventHandler;
+
+            InitConfigPlatformEnvets(Dte);
+            InitChangeFileEventsListener();
+            SetBuildAction();
+
+            rootNode.AdvinstStateChanging += OnStateChanging;
+            if (rootNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
+            {
+                UpdateAdvinstState(rootNode.AdvinstCurrentState);
+            }
+            Solution.AdviseSolutionEvents(this, out mSolutionEventsCookie);
+        }
 
         private void OnStateChanging(object sender, StateChangedEventArgs e)
         {
@@ -113,6 +141,7 @@ namespace Selbedex.AdvInstVSIntegration
                 {
                     AdvinstProject.ImportFromFile(importer.GetCurrentFile());
                 }
+                PostExecuteImport(null);
             }
             else if (aRootNode.GetProjectProperty("OutputType", false) == "appx")
             {
@@ -425,6 +454,7 @@ namespace Selbedex.AdvInstVSIntegration
         protected override void Dispose(bool disposing)
         {
             ((AdvInstProjectNode)ProjectMgr).AdvinstStateChanging -= OnStateChanging;
+            Solution.UnadviseSolutionEvents(mSolutionEventsCookie);
             UpdateAdvinstState(kDisposedState);
             base.Dispose(disposing);
         }
