@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using Selbedex.AdvInstVSIntegration.ExtUtils;
+using Xunit;
+
+namespace AdvInstVSIntegration.Tests
+{
+    public class ToolStateTests
+    {
+        [Fact]
+        public void StateFollowsTheInstallAndTheLicenceMode()
+        {
+            var programData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("ProgramData", programData);
+            var settings = Environment.ExpandEnvironmentVariables(@"%ProgramData%\Selbedex\Advanced Installer\Settings.ais");
+            try
+            {
+                Assert.Equal(AIPathFromRegistry.AdvinstState.NotInstalled, AIPathFromRegistry.GetAdvinstState());
+                using (new InstalledTool())
+                {
+                    Assert.Equal(AIPathFromRegistry.AdvinstState.Ready, AIPathFromRegistry.GetAdvinstState());
+                    File.WriteAllText(settings, "[Settings]\nLicense Registration Mode = 2\n");
+                    Assert.Equal(AIPathFromRegistry.AdvinstState.FloatingLicense, AIPathFromRegistry.GetAdvinstState());
+                }
+            }
+            finally
+            {
+                File.Delete(settings);
+            }
+        }
+    }
+}
