@@ -20,8 +20,7 @@ namespace Microsoft.VisualStudio.Project
         protected internal const string configString = " '$(Configuration)' == '{0}' ";
 
         protected Dictionary<string, ProjectConfig> configurationsList = new Dictionary<string, ProjectConfig>();
-        private readonly Dictionary<uint, IVsCfgProviderEvents> mEventSinks = new Dictionary<uint, IVsCfgProviderEvents>();
-        private uint mLastCookie;
+        private readonly EventSinks<IVsCfgProviderEvents> mEventSinks = new EventSinks<IVsCfgProviderEvents>();
 
         public ConfigProvider(ProjectNode aManager)
         {
@@ -117,8 +116,7 @@ namespace Microsoft.VisualStudio.Project
                 clone.Properties.ToList().ForEach(p => group.AddProperty(p.Name, p.Value));
             ProjectMgr.OnProjectFileChanged();
             GetProjectConfiguration(aName);
-            foreach (IVsCfgProviderEvents sink in mEventSinks.Values.ToList())
-                sink.OnCfgNameAdded(aName);
+            mEventSinks.ForEach(s => s.OnCfgNameAdded(aName));
             return VSConstants.S_OK;
         }
 
@@ -136,8 +134,7 @@ namespace Microsoft.VisualStudio.Project
                 configurationsList.Remove(name);
                 (config as IDisposable)?.Dispose();
             }
-            foreach (IVsCfgProviderEvents sink in mEventSinks.Values.ToList())
-                sink.OnCfgNameDeleted(name);
+            mEventSinks.ForEach(s => s.OnCfgNameDeleted(name));
             return VSConstants.S_OK;
         }
 
@@ -159,8 +156,7 @@ namespace Microsoft.VisualStudio.Project
                 configurationsList.Remove(old);
                 (config as IDisposable)?.Dispose();
             }
-            foreach (IVsCfgProviderEvents sink in mEventSinks.Values.ToList())
-                sink.OnCfgNameRenamed(old, newname);
+            mEventSinks.ForEach(s => s.OnCfgNameRenamed(old, newname));
             return VSConstants.S_OK;
         }
         #endregion
@@ -221,15 +217,12 @@ namespace Microsoft.VisualStudio.Project
 
         public int AdviseCfgProviderEvents(IVsCfgProviderEvents pCPE, out uint pdwCookie)
         {
-            pdwCookie = ++mLastCookie;
-            mEventSinks[pdwCookie] = pCPE;
-            return VSConstants.S_OK;
+            return mEventSinks.Advise(pCPE, out pdwCookie);
         }
 
         public int UnadviseCfgProviderEvents(uint dwCookie)
         {
-            mEventSinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return mEventSinks.Unadvise(dwCookie);
         }
         #endregion
     }

@@ -148,8 +148,7 @@ namespace Microsoft.VisualStudio.Project
             aNode.Parent = this;
             ProjectMgr.mItems[aNode.ID] = aNode;
 
-            foreach (IVsHierarchyEvents sink in ProjectMgr.mHierarchyEventSinks.Values.ToList())
-                sink.OnItemAdded(ID, previous == null ? VSConstants.VSITEMID_NIL : previous.ID, aNode.ID);
+            ProjectMgr.mHierarchyEventSinks.ForEach(s => s.OnItemAdded(ID, previous == null ? VSConstants.VSITEMID_NIL : previous.ID, aNode.ID));
             ProjectMgr.OnChildAdded?.Invoke(this, new HierarchyNodeEventArgs(aNode));
         }
 
@@ -164,8 +163,7 @@ namespace Microsoft.VisualStudio.Project
             aNode.NextSibling = null;
             ProjectMgr.mItems.Remove(aNode.ID);
 
-            foreach (IVsHierarchyEvents sink in ProjectMgr.mHierarchyEventSinks.Values.ToList())
-                sink.OnItemDeleted(aNode.ID);
+            ProjectMgr.mHierarchyEventSinks.ForEach(s => s.OnItemDeleted(aNode.ID));
             ProjectMgr.OnChildRemoved?.Invoke(this, new HierarchyNodeEventArgs(aNode));
         }
 
@@ -513,15 +511,12 @@ namespace Microsoft.VisualStudio.Project
 
         public int AdviseHierarchyEvents(IVsHierarchyEvents aSink, out uint aCookie)
         {
-            aCookie = ++ProjectMgr.mLastCookie;
-            ProjectMgr.mHierarchyEventSinks[aCookie] = aSink;
-            return VSConstants.S_OK;
+            return ProjectMgr.mHierarchyEventSinks.Advise(aSink, out aCookie);
         }
 
         public int UnadviseHierarchyEvents(uint aCookie)
         {
-            ProjectMgr.mHierarchyEventSinks.Remove(aCookie);
-            return VSConstants.S_OK;
+            return ProjectMgr.mHierarchyEventSinks.Unadvise(aCookie);
         }
 
         public int Unused0() { return VSConstants.E_NOTIMPL; }

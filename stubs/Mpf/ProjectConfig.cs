@@ -19,8 +19,7 @@ namespace Microsoft.VisualStudio.Project
     /// </summary>
     public class ProjectConfig : IVsDebuggableProjectCfg, IVsBuildableProjectCfg
     {
-        private readonly Dictionary<uint, IVsBuildStatusCallback> mBuildSinks = new Dictionary<uint, IVsBuildStatusCallback>();
-        private uint mLastCookie;
+        private readonly EventSinks<IVsBuildStatusCallback> mBuildSinks = new EventSinks<IVsBuildStatusCallback>();
         private bool mBuilding;
 
         public ProjectConfig(ProjectNode aProject, string aConfiguration)
@@ -182,15 +181,13 @@ namespace Microsoft.VisualStudio.Project
         private int Build(uint aOptions, IVsOutputWindowPane aOutput, string aTarget)
         {
             int continueBuild = 1;
-            foreach (IVsBuildStatusCallback sink in mBuildSinks.Values.ToList())
-                sink.BuildBegin(ref continueBuild);
+            mBuildSinks.ForEach(s => s.BuildBegin(ref continueBuild));
             if (continueBuild == 0)
                 return VSConstants.S_OK;
             Action<bool> buildEnd = aSuccess =>
             {
                 mBuilding = false;
-                foreach (IVsBuildStatusCallback sink in mBuildSinks.Values.ToList())
-                    sink.BuildEnd(aSuccess ? 1 : 0);
+                mBuildSinks.ForEach(s => s.BuildEnd(aSuccess ? 1 : 0));
             };
             mBuilding = true;
             try
@@ -266,15 +263,12 @@ namespace Microsoft.VisualStudio.Project
 
         public int AdviseBuildStatusCallback(IVsBuildStatusCallback pIVsBuildStatusCallback, out uint pdwCookie)
         {
-            pdwCookie = ++mLastCookie;
-            mBuildSinks[pdwCookie] = pIVsBuildStatusCallback;
-            return VSConstants.S_OK;
+            return mBuildSinks.Advise(pIVsBuildStatusCallback, out pdwCookie);
         }
 
         public int UnadviseBuildStatusCallback(uint dwCookie)
         {
-            mBuildSinks.Remove(dwCookie);
-            return VSConstants.S_OK;
+            return mBuildSinks.Unadvise(dwCookie);
         }
         #endregion
     }

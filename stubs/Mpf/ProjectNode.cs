@@ -41,8 +41,7 @@ namespace Microsoft.VisualStudio.Project
 
         #region fields
         internal readonly Dictionary<uint, HierarchyNode> mItems = new Dictionary<uint, HierarchyNode>();
-        internal readonly Dictionary<uint, IVsHierarchyEvents> mHierarchyEventSinks = new Dictionary<uint, IVsHierarchyEvents>();
-        internal uint mLastCookie;
+        internal readonly EventSinks<IVsHierarchyEvents> mHierarchyEventSinks = new EventSinks<IVsHierarchyEvents>();
         private uint mLastItemId;
         private ConfigProvider mConfigProvider;
         private ReferenceContainerNode mReferenceContainer;

@@ -67,6 +67,36 @@ namespace Microsoft.VisualStudio.Project
     }
 
     /// <summary>
+    /// The event sinks Visual Studio advised, by cookie.
+    /// </summary>
+    internal class EventSinks<T>
+    {
+        private readonly Dictionary<uint, T> mSinks = new Dictionary<uint, T>();
+        private uint mLastCookie;
+
+        public int Advise(T aSink, out uint aCookie)
+        {
+            aCookie = ++mLastCookie;
+            mSinks[aCookie] = aSink;
+            return VSConstants.S_OK;
+        }
+
+        public int Unadvise(uint aCookie)
+        {
+            mSinks.Remove(aCookie);
+            return VSConstants.S_OK;
+        }
+
+        /// <summary>
+        /// Calls every sink; a sink may unadvise meanwhile.
+        /// </summary>
+        public void ForEach(Action<T> aAction)
+        {
+            mSinks.Values.ToList().ForEach(aAction);
+        }
+    }
+
+    /// <summary>
     /// The services of an OLE site, as ProjectNode.Site offers them.
     /// </summary>
     internal sealed class SiteServiceProvider : IServiceProvider
