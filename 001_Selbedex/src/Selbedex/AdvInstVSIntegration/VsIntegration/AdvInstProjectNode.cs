@@ -32,7 +32,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 	[Guid("bbc753e0-2de8-11e0-91fa-0800200c9a66")]
 	public sealed class AdvInstProjectNode : ProjectNode
 	{
-		private AdvinstInstallMonitor mAdvinstMonitor = new AdvinstInstallMonitor();
+		private AdvinstInstallMonitor mAdvinstMonitor;
 		/// <summary>
 		/// Visual Studio custom command identifiers.
 		/// </summary>
@@ -81,6 +81,8 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 
 		public void Initialize()
 		{
+			// The install watcher is made with the node's initialization, not its construction.
+			mAdvinstMonitor = new AdvinstInstallMonitor();
 			AdvinstState currentState = AdvInstVSIntegrationPackage.AdvinstSolutionState;
 			// A solution-wide state other than NotInstalled wins. Otherwise the registry decides,
 			// so a newly opened project can start out installed even if the solution state was
