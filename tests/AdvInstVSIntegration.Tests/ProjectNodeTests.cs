@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,8 @@ using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Selbedex.AdvInstVSIntegration;
+using Selbedex.AdvInstVSIntegration.ExtUtils;
+using Selbedex.AdvInstVSIntegration.VsPackage.Utils;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using Xunit;
 
@@ -17,12 +20,12 @@ namespace AdvInstVSIntegration.Tests
     {
         private const BindingFlags kPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        internal static AdvInstProjectNode Load(string aProjectFile)
+        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null)
         {
             var site = new FakeSite()
                 .Add(typeof(IVsDebugger), Fake.Of<IVsDebugger>())
                 .Add(typeof(DTE), Fake.Of<DTE>())
-                .Add(typeof(SVsSolution), Fake.Of<IVsSolution>());
+                .Add(typeof(SVsSolution), aSolution ?? Fake.Of<IVsSolution>());
             // The package can't be built here (no WPF under Mono): an unconstructed one with its
             // service tables stands in for the loaded package.
             var package = (AdvInstVSIntegrationPackage)FormatterServices.GetUninitializedObject(typeof(AdvInstVSIntegrationPackage));
@@ -34,13 +37,13 @@ namespace AdvInstVSIntegration.Tests
             return node;
         }
 
-        internal static string WriteProject(string aDir)
+        internal static string WriteProject(string aDir, params string[] aConfigurations)
         {
             var file = Path.Combine(aDir, "Setup.aiproj");
+            var configurations = (aConfigurations.Length > 0 ? aConfigurations : new[] { "Debug", "Release" })
+                .Select(c => "  <PropertyGroup Condition=\" '$(Configuration)' == '" + c + "' \"><OutputPath>bin\\" + c + "\\</OutputPath></PropertyGroup>\n");
             File.WriteAllText(file, "<Project ToolsVersion=\"4.0\" xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n" +
-                "  <PropertyGroup><Configuration Condition=\" '$(Configuration)' == '' \">Debug</Configuration></PropertyGroup>\n" +
-                "  <PropertyGroup Condition=\" '$(Configuration)' == 'Debug' \"><OutputPath>bin\\Debug\\</OutputPath></PropertyGroup>\n" +
-                "  <PropertyGroup Condition=\" '$(Configuration)' == 'Release' \"><OutputPath>bin\\Release\\</OutputPath></PropertyGroup>\n" +
+                string.Concat(configurations) +
                 "  <ItemGroup><Compile Include=\"Setup.aip\" /></ItemGroup>\n" +
                 "  <ItemGroup><ProjectReference Include=\"App\\App.csproj\"><Project>{AAAAAAAA-2222-3333-4444-555555555555}</Project><Name>App</Name>" +
                 "<OutputsToImport>PrimaryOutput</OutputsToImport></ProjectReference></ItemGroup>\n</Project>\n");
@@ -67,6 +70,71 @@ namespace AdvInstVSIntegration.Tests
             var reference = Assert.IsType<AdvinstProjectReferenceNode>(Assert.Single(aip.GetReferencedProjects()));
             Assert.Equal("App", reference.Caption);
             Assert.Equal(new[] { "PrimaryOutput" }, reference.GetOutputs());
+        }
+    
+        private static string[] ConfigurationNames(AdvInstProjectNode aNode)
+        {
+            IVsCfgProvider provider;
+            aNode.GetCfgProvider(out provider);
+            var count = new uint[1];
+            ((IVsCfgProvider2)provider).GetCfgNames(0, null, count);
+            var names = new string[count[0]];
+            ((IVsCfgProvider2)provider).GetCfgNames(count[0], names, count);
+            return names.OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void BuildsAddedToTheAipComeBackAndBecomeConfigurations()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            // The configurations already match the new project's build, so that the reconcile only
+            // adds: deleting one asks the .aip node's own project, which needs the running tool.
+            var node = Load(WriteProject(dir, "DefaultBuild"));
+            var aip = node.AdvInstFileNodes.Single();
+
+            var project = new AdvinstProjectExtender(node.Site, aip.OutputsManager);
+            project.Save(aip.Url);
+            Assert.True(AiUtils.IsValidAip(aip.Url));
+            project.AddBuild("Store", AdvInstConsts.UWPBUILDTYPE);
+            project.Save();
+
+            var reloaded = new AdvinstProjectExtender(node.Site, aip.OutputsManager);
+            reloaded.AipBuildListUpdated += node.OnUpdatedBuilds;
+            reloaded.LoadFromFile(aip.Url);
+
+            Assert.Contains(reloaded.ProjectObject.Builds, b => b.Name == "Store" && b.Type == AdvInstConsts.UWPBUILDTYPE);
+            var builds = reloaded.ProjectObject.Builds.Select(b => b.Name);
+            Assert.Equal(builds.Concat(new[] { "All" }).OrderBy(n => n), ConfigurationNames(node));
+        }
+
+        [Fact]
+        public void OutputAddedThroughTheOutputsManagerBecomesAProjectReference()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var solution = Fake.Of<IVsSolution>(new Dictionary<string, Func<object[], object>>
+            {
+                { "GetProjrefOfProject", a => { a[1] = "{BBBBBBBB-2222-3333-4444-555555555555}|Lib\\Lib.csproj"; return 0; } }
+            });
+            var node = Load(WriteProject(dir), solution);
+            var aip = node.AdvInstFileNodes.Single();
+            var lib = Fake.Of<Project>(new Dictionary<string, Func<object[], object>>
+            {
+                { "get_Kind", a => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" },
+                { "get_Name", a => "Lib" },
+                { "get_UniqueName", a => "Lib\\Lib.csproj" },
+                { "get_FullName", a => Path.Combine(dir, "Lib", "Lib.csproj") }
+            });
+
+            IProjectOutputsManager manager = (IProjectOutputsManager)aip.GetProperty((int)AdvInstVshPropsSet.OutputsManager);
+            manager.NotifyProjectChanged(this, new ProjectOutputChangeEventArgs
+            {
+                Project = lib, Reason = ProjectOutputChangeEventArgs.ChangeReason.ProjectOutputAdded, OutputName = "PrimaryOutput", CreateShortcut = false
+            });
+
+            var reference = aip.GetReferencedProjects().Single(r => r.Caption == "Lib");
+            Assert.Equal(new[] { "PrimaryOutput" }, reference.GetOutputs());
+            Assert.False(reference.CreateShortcut);
+            Assert.Equal(Path.Combine("Lib", "Lib.csproj"), reference.ItemNode.Item.EvaluatedInclude.Replace('\\', Path.DirectorySeparatorChar));
         }
     }
 }
