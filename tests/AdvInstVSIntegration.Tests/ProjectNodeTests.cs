@@ -20,7 +20,7 @@ namespace AdvInstVSIntegration.Tests
     {
         private const BindingFlags kPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null)
+        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null, string aLocation = null, string aName = null)
         {
             var site = new FakeSite()
                 .Add(typeof(IVsDebugger), Fake.Of<IVsDebugger>())
@@ -33,7 +33,7 @@ namespace AdvInstVSIntegration.Tests
                 field.SetValue(package, Activator.CreateInstance(field.FieldType));
             var node = new AdvInstProjectNode(package);
             node.SetSite(site);
-            node.Load(aProjectFile, null, null, 0);
+            node.Load(aProjectFile, aLocation, aName, aLocation == null ? 0 : (uint)__VSCREATEPROJFLAGS.CPF_CLONEFILE);
             return node;
         }
 
@@ -135,6 +135,29 @@ namespace AdvInstVSIntegration.Tests
             Assert.Equal(new[] { "PrimaryOutput" }, reference.GetOutputs());
             Assert.False(reference.CreateShortcut);
             Assert.Equal(Path.Combine("Lib", "Lib.csproj"), reference.ItemNode.Item.EvaluatedInclude.Replace('\\', Path.DirectorySeparatorChar));
+        }
+    
+        [Fact]
+        public void NewProjectFromTheTemplateIsMarkedToBuildItsAipOnFirstLoad()
+        {
+            // Visual Studio's part: the template's parameters replaced in a scratch folder.
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "AdvInstVSIntegration.sln")))
+                root = Path.GetDirectoryName(root);
+            var template = Path.Combine(root, "001_Selbedex", "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject");
+            var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(scratch, "Setup.aiproj"), File.ReadAllText(Path.Combine(template, "AIBaseProject.aiproj"))
+                .Replace("$safeprojectname$", "Setup").Replace("$guid1$", Guid.NewGuid().ToString("B")));
+            File.Copy(Path.Combine(template, "Project.aip"), Path.Combine(scratch, "Setup.aip"));
+
+            var location = Path.Combine(scratch, "Setup");
+            var node = Load(Path.Combine(scratch, "Setup.aiproj"), aLocation: location, aName: "Setup");
+
+            Assert.True(node.IsNewProject);
+            Assert.True(File.Exists(Path.Combine(location, "Setup.aip")));
+            Assert.Single(node.AdvInstFileNodes);
+            var saved = Microsoft.Build.Construction.ProjectRootElement.Open(Path.Combine(location, "Setup.aiproj"), new Microsoft.Build.Evaluation.ProjectCollection());
+            Assert.Equal(true.ToString(), saved.Properties.Single(p => p.Name == AdvInstProjectNode.LOADFROMTEMPLATEPROPNAME).Value);
         }
     }
 }
