@@ -35,7 +35,7 @@ namespace Microsoft.VisualStudio.Project
     /// evaluated again after each change made through this class.
     /// </summary>
     public abstract class ProjectNode : HierarchyNode, IVsProject3, IVsGetCfgProvider, IPersistFileFormat, IVsProjectUpgrade,
-        IVsAggregatableProject, IVsHierarchyDeleteHandler, IVsPersistHierarchyItem
+        IVsAggregatableProject, IVsHierarchyDeleteHandler, IVsPersistHierarchyItem, IVsBuildPropertyStorage
     {
         private static readonly string[] sFileItemTypes = { "Compile", "Content", "None" };
 
@@ -770,6 +770,40 @@ namespace Microsoft.VisualStudio.Project
         int IPersistFileFormat.GetFormatList(out string ppszFormatList)
         {
             ppszFormatList = null;
+            return VSConstants.E_NOTIMPL;
+        }
+        #endregion
+
+        #region IVsBuildPropertyStorage
+        /// <summary>
+        /// Project properties only (no configuration name): the importers record their source here.
+        /// </summary>
+        public int GetPropertyValue(string pszPropName, string pszConfigName, uint storage, out string pbstrPropValue)
+        {
+            pbstrPropValue = GetProjectProperty(pszPropName, false);
+            return pbstrPropValue == null ? VSConstants.E_FAIL : VSConstants.S_OK;
+        }
+
+        public int SetPropertyValue(string pszPropName, string pszConfigName, uint storage, string pszPropValue)
+        {
+            SetProjectProperty(pszPropName, pszPropValue);
+            return VSConstants.S_OK;
+        }
+
+        public int RemoveProperty(string pszPropName, string pszConfigName, uint storage)
+        {
+            SetProjectProperty(pszPropName, null);
+            return VSConstants.S_OK;
+        }
+
+        public int GetItemAttribute(uint item, string pszAttributeName, out string pbstrAttributeValue)
+        {
+            pbstrAttributeValue = null;
+            return VSConstants.E_NOTIMPL;
+        }
+
+        public int SetItemAttribute(uint item, string pszAttributeName, string pszAttributeValue)
+        {
             return VSConstants.E_NOTIMPL;
         }
         #endregion

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using Microsoft.VisualStudio;
@@ -11,9 +12,10 @@ namespace AdvInstVSIntegration.Tests
 {
     /// <summary>
     /// A Visual Studio interface that answers every call with a default value (interfaces with
-    /// another such object), unless an answer is given for the member's name.
+    /// another such object), unless an answer is given for the member's name. It can be cast to any
+    /// interface, as a COM object can.
     /// </summary>
-    class Fake : RealProxy
+    class Fake : RealProxy, IRemotingTypeInfo
     {
         private readonly Dictionary<string, Func<object[], object>> mAnswers;
 
@@ -25,6 +27,13 @@ namespace AdvInstVSIntegration.Tests
         public static T Of<T>(Dictionary<string, Func<object[], object>> aAnswers = null)
         {
             return (T)new Fake(typeof(T), aAnswers ?? new Dictionary<string, Func<object[], object>>()).GetTransparentProxy();
+        }
+
+        public string TypeName { get; set; }
+
+        public bool CanCastTo(Type aType, object aProxy)
+        {
+            return aType.IsInterface;
         }
 
         public override IMessage Invoke(IMessage aMessage)
@@ -45,9 +54,9 @@ namespace AdvInstVSIntegration.Tests
     }
 
     /// <summary>
-    /// The OLE site Visual Studio gives a project: the services registered here, by type.
+    /// The site Visual Studio gives a project or a package: the services registered here, by type.
     /// </summary>
-    class FakeSite : IOleServiceProvider
+    class FakeSite : IOleServiceProvider, IServiceProvider
     {
         private readonly Dictionary<Guid, object> mServices = new Dictionary<Guid, object>();
 
@@ -55,6 +64,12 @@ namespace AdvInstVSIntegration.Tests
         {
             mServices[aServiceType.GUID] = aService;
             return this;
+        }
+
+        public object GetService(Type aServiceType)
+        {
+            object service;
+            return mServices.TryGetValue(aServiceType.GUID, out service) ? service : null;
         }
 
         public int QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)

@@ -37,6 +37,23 @@ namespace AdvInstVSIntegration.Tests
             return node;
         }
 
+        /// <summary>
+        /// Visual Studio's part in File > New: the project template's parameters are replaced in a
+        /// scratch folder, and the project is created from there into aLocation.
+        /// </summary>
+        internal static AdvInstProjectNode NewFromTemplate(string aLocation, string aName)
+        {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "AdvInstVSIntegration.sln")))
+                root = Path.GetDirectoryName(root);
+            var template = Path.Combine(root, "001_Selbedex", "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject");
+            var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(scratch, aName + ".aiproj"), File.ReadAllText(Path.Combine(template, "AIBaseProject.aiproj"))
+                .Replace("$safeprojectname$", aName).Replace("$guid1$", Guid.NewGuid().ToString("B")));
+            File.Copy(Path.Combine(template, "Project.aip"), Path.Combine(scratch, aName + ".aip"));
+            return Load(Path.Combine(scratch, aName + ".aiproj"), aLocation: aLocation, aName: aName);
+        }
+
         internal static string WriteProject(string aDir, params string[] aConfigurations)
         {
             var file = Path.Combine(aDir, "Setup.aiproj");
@@ -140,18 +157,8 @@ namespace AdvInstVSIntegration.Tests
         [Fact]
         public void NewProjectFromTheTemplateIsMarkedToBuildItsAipOnFirstLoad()
         {
-            // Visual Studio's part: the template's parameters replaced in a scratch folder.
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "AdvInstVSIntegration.sln")))
-                root = Path.GetDirectoryName(root);
-            var template = Path.Combine(root, "001_Selbedex", "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject");
-            var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(scratch, "Setup.aiproj"), File.ReadAllText(Path.Combine(template, "AIBaseProject.aiproj"))
-                .Replace("$safeprojectname$", "Setup").Replace("$guid1$", Guid.NewGuid().ToString("B")));
-            File.Copy(Path.Combine(template, "Project.aip"), Path.Combine(scratch, "Setup.aip"));
-
-            var location = Path.Combine(scratch, "Setup");
-            var node = Load(Path.Combine(scratch, "Setup.aiproj"), aLocation: location, aName: "Setup");
+            var location = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Setup");
+            var node = NewFromTemplate(location, "Setup");
 
             Assert.True(node.IsNewProject);
             Assert.True(File.Exists(Path.Combine(location, "Setup.aip")));
