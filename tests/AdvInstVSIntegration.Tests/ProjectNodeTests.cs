@@ -20,11 +20,11 @@ namespace AdvInstVSIntegration.Tests
     {
         private const BindingFlags kPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
 
-        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null, string aLocation = null, string aName = null)
+        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null, string aLocation = null, string aName = null, DTE aDte = null)
         {
             var site = new FakeSite()
                 .Add(typeof(IVsDebugger), Fake.Of<IVsDebugger>())
-                .Add(typeof(DTE), Fake.Of<DTE>())
+                .Add(typeof(DTE), aDte ?? Fake.Of<DTE>())
                 .Add(typeof(SVsSolution), aSolution ?? Fake.Of<IVsSolution>());
             // The package can't be built here (no WPF under Mono): an unconstructed one with its
             // service tables stands in for the loaded package.
@@ -165,6 +165,41 @@ namespace AdvInstVSIntegration.Tests
             Assert.Single(node.AdvInstFileNodes);
             var saved = Microsoft.Build.Construction.ProjectRootElement.Open(Path.Combine(location, "Setup.aiproj"), new Microsoft.Build.Evaluation.ProjectCollection());
             Assert.Equal(true.ToString(), saved.Properties.Single(p => p.Name == AdvInstProjectNode.LOADFROMTEMPLATEPROPNAME).Value);
+        }
+    
+        [Fact]
+        public void ReleasingTheFloatingLicenceSwitchesEveryInstallerProjectOfTheSolution()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            AdvInstProjectNode node = null;
+            var projects = new[]
+            {
+                Fake.Of<Project>(new Dictionary<string, Func<object[], object>> { { "get_Kind", a => "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}" } }),
+                Fake.Of<Project>(new Dictionary<string, Func<object[], object>> { { "get_Kind", a => GuidList.GuidAdvInstProjectFactory.ToString("B") } })
+            };
+            var dte = Fake.Of<DTE>(new Dictionary<string, Func<object[], object>>
+            {
+                { "get_Solution", a => Fake.Of<Solution>(new Dictionary<string, Func<object[], object>>
+                    { { "get_Projects", b => Fake.Of<Projects>(new Dictionary<string, Func<object[], object>> { { "GetEnumerator", c => projects.GetEnumerator() } }) } }) }
+            });
+            var solution = Fake.Of<IVsSolution>(new Dictionary<string, Func<object[], object>> { { "GetProjectOfUniqueName", a => { a[1] = node; return 0; } } });
+            node = Load(WriteProject(dir), solution, aDte: dte);
+            IAdvinstDataProvider aip = node.AdvInstFileNodes.Single();
+            var changes = new List<AIPathFromRegistry.AdvinstState>();
+            aip.AdvinstStateChanged += (s, e) => changes.Add(e.NewValue);
+            try
+            {
+                aip.ReleaseLicense();
+
+                Assert.Equal(new[] { AIPathFromRegistry.AdvinstState.FloatingLicense }, changes.ToArray());
+                Assert.Equal(AIPathFromRegistry.AdvinstState.FloatingLicense, aip.AdvinstState);
+                Assert.Equal(AIPathFromRegistry.AdvinstState.FloatingLicense, AdvInstVSIntegrationPackage.AdvinstSolutionState);
+                Assert.False(aip.HasFloatingLicenseAcquired);
+            }
+            finally
+            {
+                AdvInstVSIntegrationPackage.AdvinstSolutionState = AIPathFromRegistry.AdvinstState.NotInstalled;
+            }
         }
     }
 }
