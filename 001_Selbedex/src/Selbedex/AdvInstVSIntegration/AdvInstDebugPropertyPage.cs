@@ -65,9 +65,11 @@ namespace Selbedex.AdvInstVSIntegration
             
             // Values are loaded before IsDirty is reset, because setting them may raise
             // PropertyChanged, which marks the page dirty.
+            // The app list comes first: filling it selects its first app, which must not replace
+            // the stored one.
+            mControl.UwpApps     = GetConfigUwpApps();
             mControl.DebugAppId     = GetConfigProperty( AdvInstDebugPropertyPageTag.DebugAppId.ToString() );
             mControl.DebugArchitecture = GetConfigProperty(AdvInstDebugPropertyPageTag.DebugArchitecture.ToString());
-            mControl.UwpApps     = GetConfigUwpApps();
 
             IsDirty = false;
         }
