@@ -6,12 +6,13 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 	using System.ComponentModel.DataAnnotations;
 	using System.Linq;
 	using System.Reflection;
+	using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel;
 
 	/// <summary>
 	/// One row of the property grid: a browsable property of the owner, read and written through
 	/// reflection. Its names and texts come from the property's attributes.
 	/// </summary>
-	public class PropertyData : INotifyPropertyChanged, INotifyDataErrorInfo
+	public class PropertyData : Notifiable, INotifyDataErrorInfo
 	{
 		#region .Init
 
@@ -97,17 +98,6 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 					this.NotifyPropertyChanged("Value");
 				}
 			}
-		}
-
-		#endregion
-
-		#region INotifyPropertyChanged
-
-		public event PropertyChangedEventHandler PropertyChanged;
-		public void NotifyPropertyChanged(string propName)
-		{
-			if (PropertyChanged != null)
-				PropertyChanged(this, new PropertyChangedEventArgs(propName));
 		}
 
 		#endregion
