@@ -76,11 +76,7 @@ namespace AdvInstVSIntegration.Tests
             IVsCfgProvider provider;
             node.GetCfgProvider(out provider);
             Assert.Equal("AdvInstConfigProvider", provider.GetType().Name);
-            var count = new uint[1];
-            ((IVsCfgProvider2)provider).GetCfgNames(0, null, count);
-            var names = new string[count[0]];
-            ((IVsCfgProvider2)provider).GetCfgNames(count[0], names, count);
-            Assert.Equal(new[] { "Debug", "Release" }, names.OrderBy(n => n));
+            Assert.Equal(new[] { "Debug", "Release" }, ConfigurationNames(node));
 
             var aip = Assert.Single(node.AdvInstFileNodes);
             Assert.Equal(Path.Combine(dir, "Setup.aip"), aip.Url);
@@ -88,7 +84,7 @@ namespace AdvInstVSIntegration.Tests
             Assert.Equal("App", reference.Caption);
             Assert.Equal(new[] { "PrimaryOutput" }, reference.GetOutputs());
         }
-    
+
         private static string[] ConfigurationNames(AdvInstProjectNode aNode)
         {
             IVsCfgProvider provider;
