@@ -59,6 +59,16 @@ namespace Microsoft.VisualStudio.Project
 
         protected abstract ProjectNode CreateProject();
 
+        /// <summary>
+        /// Visual Studio's IVsProjectFactory.CreateProject: with no flavor over the project type, the
+        /// node is made here and initialized as its own outer project.
+        /// </summary>
+        protected override void CreateProject(string fileName, string location, string name, uint flags, ref Guid projectGuid, out IntPtr project, out int canceled)
+        {
+            var node = (IVsAggregatableProject)PreCreateForOuter(IntPtr.Zero);
+            ErrorHandler.ThrowOnFailure(node.InitializeForOuter(fileName, location, name, flags, ref projectGuid, out project, out canceled));
+        }
+
         protected override object PreCreateForOuter(IntPtr outerProjectIUnknown)
         {
             ProjectNode node = CreateProject();

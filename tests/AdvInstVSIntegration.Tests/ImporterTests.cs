@@ -5,12 +5,22 @@ using EnvDTE;
 using Microsoft.VisualStudio.Project.AdvInstVSIntegration;
 using Microsoft.VisualStudio.Shell.Interop;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
+using AdvInstHost;
+using Selbedex.AdvInstVSIntegration.ExtUtils;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
 {
-    public class ImporterTests
+    public class ImporterTests : IDisposable
     {
+        // The tool is not installed: the machine has Windows' uninstall key, which the install watcher reads.
+        private readonly InstalledTool mNoTool = new InstalledTool(false);
+
+        public void Dispose()
+        {
+            mNoTool.Dispose();
+        }
+
         [Fact]
         public void ImportCreatesAnInstallerProjectBesideTheSolutionThatRecordsItsSource()
         {
@@ -18,7 +28,7 @@ namespace AdvInstVSIntegration.Tests
             Directory.CreateDirectory(solutionDir + "Setup_advinst\\");
             var source = Path.Combine(solutionDir, "Setup", "Setup.vdproj");
             var sourceGuid = Guid.NewGuid();
-            var site = new FakeSite();
+            VisualStudio host = null;
             IAdvInstImporter importer = null;
             AdvInstProjectNode created = null;
             string createdName = null, importedFile = null;
@@ -30,24 +40,22 @@ namespace AdvInstVSIntegration.Tests
                 { "GetProjectTemplate", a => a[0] + "|" + a[1] },
                 { "AddFromTemplate", a =>
                     {
-                        Assert.Equal("Advanced Installer Project|AIProject", a[0]);
+                        Assert.Equal(AdvInstConsts.ProjectName + " Project|" + AdvInstConsts.LanguageName, a[0]);
                         importedFile = importer.IsCreateNewAdvInstProj() ? importer.GetCurrentFile() : null;
                         createdName = (string)a[2];
-                        created = ProjectNodeTests.NewFromTemplate(((string)a[1]).Replace('\\', Path.DirectorySeparatorChar), createdName);
+                        created = host.Create(((string)a[1]).Replace('\\', Path.DirectorySeparatorChar), createdName);
                         return null;
                     } },
                 { "get_Projects", a => Fake.Of<Projects>(new Dictionary<string, Func<object[], object>>
                     { { "GetEnumerator", b => new[] { createdProject }.GetEnumerator() } }) }
             });
-            site.Add(typeof(DTE), Fake.Of<DTE>(new Dictionary<string, Func<object[], object>> { { "get_Solution", a => solution } }))
-                .Add(typeof(SVsSolution), Fake.Of<IVsSolution>(new Dictionary<string, Func<object[], object>>
+            host = new VisualStudio(Fake.Of<IVsSolution>(new Dictionary<string, Func<object[], object>>
                 {
                     { "GetSolutionInfo", a => { a[0] = solutionDir; return 0; } },
                     { "GetProjectOfUniqueName", a => { a[1] = created; return 0; } }
-                }));
-            // The package's part: it offers the importer as a service.
-            site.Add(typeof(SAdvInstImporter), new AdvInstImporter(site));
-            importer = (IAdvInstImporter)site.GetService(typeof(SAdvInstImporter));
+                }), Fake.Of<DTE>(new Dictionary<string, Func<object[], object>> { { "get_Solution", a => solution } }));
+            // The package offers the importer as a service.
+            importer = (IAdvInstImporter)((IServiceProvider)host.Package).GetService(typeof(SAdvInstImporter));
 
             importer.ImportProjectFile(source, "Setup", sourceGuid, true, string.Empty, string.Empty, false);
 

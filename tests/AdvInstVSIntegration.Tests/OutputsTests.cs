@@ -5,12 +5,21 @@ using Advinst.Interop;
 using Microsoft.Build.Framework;
 using Microsoft.Build.Utilities;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
+using AdvInstHost;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
 {
-    public class OutputsTests
+    public class OutputsTests : IDisposable
     {
+        // The tool is not installed: the machine has Windows' uninstall key, which the install watcher reads.
+        private readonly InstalledTool mNoTool = new InstalledTool(false);
+
+        public void Dispose()
+        {
+            mNoTool.Dispose();
+        }
+
         private static ITaskItem Item(string aSpec, string aGroup, params string[] aMetadata)
         {
             var item = new TaskItem(aSpec);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using EnvDTE;
 using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Shell;
@@ -12,46 +10,27 @@ using Selbedex.AdvInstVSIntegration;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
 using Selbedex.AdvInstVSIntegration.VsPackage.Utils;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
+using AdvInstHost;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
 {
-    public class ProjectNodeTests
+    public class ProjectNodeTests : IDisposable
     {
-        private const BindingFlags kPrivate = BindingFlags.Instance | BindingFlags.NonPublic;
+        // The tool is not installed: the machine has Windows' uninstall key, which the install watcher reads.
+        private readonly InstalledTool mNoTool = new InstalledTool(false);
 
-        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null, string aLocation = null, string aName = null, DTE aDte = null)
+        public void Dispose()
         {
-            var site = new FakeSite()
-                .Add(typeof(IVsDebugger), Fake.Of<IVsDebugger>())
-                .Add(typeof(DTE), aDte ?? Fake.Of<DTE>())
-                .Add(typeof(SVsSolution), aSolution ?? Fake.Of<IVsSolution>());
-            // The package can't be built here (no WPF under Mono): an unconstructed one with its
-            // service tables stands in for the loaded package.
-            var package = (AdvInstVSIntegrationPackage)FormatterServices.GetUninitializedObject(typeof(AdvInstVSIntegrationPackage));
-            foreach (var field in new[] { typeof(AsyncPackage).GetField("asyncServices", kPrivate), typeof(Package).GetField("_servicesLock", kPrivate), typeof(Package).GetField("_providerLock", kPrivate) })
-                field.SetValue(package, Activator.CreateInstance(field.FieldType));
-            var node = new AdvInstProjectNode(package);
-            node.SetSite(site);
-            node.Load(aProjectFile, aLocation, aName, aLocation == null ? 0 : (uint)__VSCREATEPROJFLAGS.CPF_CLONEFILE);
-            return node;
+            mNoTool.Dispose();
         }
 
         /// <summary>
-        /// Visual Studio's part in File > New: the project template's parameters are replaced in a
-        /// scratch folder, and the project is created from there into aLocation.
+        /// Opens a project as Visual Studio does, through the package's project factory.
         /// </summary>
-        internal static AdvInstProjectNode NewFromTemplate(string aLocation, string aName)
+        internal static AdvInstProjectNode Load(string aProjectFile, IVsSolution aSolution = null, DTE aDte = null)
         {
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "AdvInstVSIntegration.sln")))
-                root = Path.GetDirectoryName(root);
-            var template = Path.Combine(root, "001_Selbedex", "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject");
-            var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            File.WriteAllText(Path.Combine(scratch, aName + ".aiproj"), File.ReadAllText(Path.Combine(template, "AIBaseProject.aiproj"))
-                .Replace("$safeprojectname$", aName).Replace("$guid1$", Guid.NewGuid().ToString("B")));
-            File.Copy(Path.Combine(template, "Project.aip"), Path.Combine(scratch, aName + ".aip"));
-            return Load(Path.Combine(scratch, aName + ".aiproj"), aLocation: aLocation, aName: aName);
+            return new VisualStudio(aSolution, aDte).Open(aProjectFile);
         }
 
         internal static string WriteProject(string aDir, params string[] aConfigurations)
@@ -154,7 +133,7 @@ namespace AdvInstVSIntegration.Tests
         public void NewProjectFromTheTemplateIsMarkedToBuildItsAipOnFirstLoad()
         {
             var location = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "Setup");
-            var node = NewFromTemplate(location, "Setup");
+            var node = new VisualStudio().Create(location, "Setup");
 
             Assert.True(node.IsNewProject);
             Assert.True(File.Exists(Path.Combine(location, "Setup.aip")));

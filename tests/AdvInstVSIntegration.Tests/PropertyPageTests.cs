@@ -4,12 +4,21 @@ using System.Linq;
 using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Shell.Interop;
 using Selbedex.AdvInstVSIntegration;
+using AdvInstHost;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
 {
-    public class PropertyPageTests
+    public class PropertyPageTests : IDisposable
     {
+        // The tool is not installed: the machine has Windows' uninstall key, which the install watcher reads.
+        private readonly InstalledTool mNoTool = new InstalledTool(false);
+
+        public void Dispose()
+        {
+            mNoTool.Dispose();
+        }
+
         private static object[] Configurations(ProjectNode aProject)
         {
             IVsCfgProvider provider;

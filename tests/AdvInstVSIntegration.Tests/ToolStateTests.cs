@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
+using AdvInstHost;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
@@ -12,7 +13,7 @@ namespace AdvInstVSIntegration.Tests
         {
             var programData = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("ProgramData", programData);
-            var settings = Environment.ExpandEnvironmentVariables(@"%ProgramData%\Selbedex\Advanced Installer\Settings.ais");
+            var settings = Environment.ExpandEnvironmentVariables(@"%ProgramData%\Selbedex\" + AdvInstConsts.ProjectName + @"\Settings.ais");
             try
             {
                 Assert.Equal(AIPathFromRegistry.AdvinstState.NotInstalled, AIPathFromRegistry.GetAdvinstState());

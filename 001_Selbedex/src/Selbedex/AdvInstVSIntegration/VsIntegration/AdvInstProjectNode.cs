@@ -32,7 +32,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 	[Guid("bbc753e0-2de8-11e0-91fa-0800200c9a66")]
 	public sealed class AdvInstProjectNode : ProjectNode
 	{
-		private AdvinstInstallMonitor mAdvinstMonitor;
+		private AdvinstInstallMonitor mAdvinstMonitor = new AdvinstInstallMonitor();
 		/// <summary>
 		/// Visual Studio custom command identifiers.
 		/// </summary>
@@ -81,8 +81,6 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 
 		public void Initialize()
 		{
-			// The install watcher is made with the node's initialization, not its construction.
-			mAdvinstMonitor = new AdvinstInstallMonitor();
 			AdvinstState currentState = AdvInstVSIntegrationPackage.AdvinstSolutionState;
 			// A solution-wide state other than NotInstalled wins. Otherwise the registry decides,
 			// so a newly opened project can start out installed even if the solution state was

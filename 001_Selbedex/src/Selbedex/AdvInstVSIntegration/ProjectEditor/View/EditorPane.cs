@@ -16,8 +16,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View
     {
         #region fields
 
+        // The designer is held only as the pane's Content: the file node sets the pane's dirty flag,
+        // and the pane's own fields then need no WPF type to load.
         private AdvInstProjectFileNode mFileNode;
-        private AdvInstProjectDesigner mDesigner;
 
         #endregion
 
@@ -34,8 +35,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View
             ErrorHandler.ThrowOnFailure(aHierarchy.GetProperty(aItemId, (int)AdvInstVshPropsSet.AdvInstProjectNode, out node));
             mFileNode = (AdvInstProjectFileNode)node;
 
-            mDesigner = new AdvInstProjectDesigner(mFileNode, mFileNode.AdvinstState);
-            Content = mDesigner;
+            Content = new AdvInstProjectDesigner(mFileNode, mFileNode.AdvinstState);
             mFileNode.OnEditorOpen(this);
         }
 
@@ -53,7 +53,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View
         protected override void OnClose()
         {
             mFileNode.OnEditorClosing();
-            mDesigner.Dispose();
+            ((AdvInstProjectDesigner)Content).Dispose();
             base.OnClose();
         }
 

@@ -8,14 +8,14 @@ using System.Runtime.Remoting.Proxies;
 using Microsoft.VisualStudio;
 using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
-namespace AdvInstVSIntegration.Tests
+namespace AdvInstHost
 {
     /// <summary>
     /// A Visual Studio interface that answers every call with a default value (interfaces with
     /// another such object), unless an answer is given for the member's name. It can be cast to any
     /// interface, as a COM object can.
     /// </summary>
-    class Fake : RealProxy, IRemotingTypeInfo
+    public class Fake : RealProxy, IRemotingTypeInfo
     {
         private readonly Dictionary<string, Func<object[], object>> mAnswers;
 
@@ -56,7 +56,7 @@ namespace AdvInstVSIntegration.Tests
     /// <summary>
     /// The site Visual Studio gives a project or a package: the services registered here, by type.
     /// </summary>
-    class FakeSite : IOleServiceProvider, IServiceProvider
+    public class FakeSite : IOleServiceProvider, IServiceProvider
     {
         private readonly Dictionary<Guid, object> mServices = new Dictionary<Guid, object>();
 
@@ -66,8 +66,13 @@ namespace AdvInstVSIntegration.Tests
             return this;
         }
 
+        /// <summary>
+        /// The site itself as the OLE service provider, as Visual Studio's service provider answers.
+        /// </summary>
         public object GetService(Type aServiceType)
         {
+            if (aServiceType == typeof(IOleServiceProvider))
+                return this;
             object service;
             return mServices.TryGetValue(aServiceType.GUID, out service) ? service : null;
         }
