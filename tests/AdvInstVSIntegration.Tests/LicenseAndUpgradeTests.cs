@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Build.Construction;
 using Selbedex.AdvInstVSIntegration;
+using Selbedex.AdvInstVSIntegration.ExtUtils;
 using Xunit;
 
 namespace AdvInstVSIntegration.Tests
@@ -32,7 +33,7 @@ namespace AdvInstVSIntegration.Tests
             Assert.Equal(new[] { "Build", "Rebuild", "Clean", "ResolveAssemblyReferences" }, root.Targets.Select(t => t.Name));
             Assert.Contains(root.Targets.First().Tasks, t => t.Name == "Error");
             Assert.Equal(new[] { "$(AdvancedInstallerMSBuildTargets)\\AdvInstExtTasks.Targets",
-                "$(MSBuildExtensionsPath32)\\Selbedex\\Advanced Installer\\AdvInstExtTasks.Targets" }, root.Imports.Select(i => i.Project));
+                "$(MSBuildExtensionsPath32)\\Selbedex\\" + AdvInstConsts.ProjectName + "\\AdvInstExtTasks.Targets" }, root.Imports.Select(i => i.Project));
         }
     }
 }
