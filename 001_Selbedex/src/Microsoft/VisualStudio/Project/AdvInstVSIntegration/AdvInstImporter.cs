@@ -95,10 +95,14 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
             EnvDTE.Project prjAut = null;
             ErrorHandler.ThrowOnFailure(AdvInstAutomationUtil.GetProjectFromIVsHierarchy(mServiceProvider, aProject, out prjAut));
+            object hierarchyName = null;
+            if (prjAut == null)
+                ErrorHandler.ThrowOnFailure(aProject.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_Name, out hierarchyName));
 
             // The canonical name of the root item is the project file path, and the automation
-            // name seeds the new project's folder and name.
-            return ImportProjectFile(canonicalName, prjAut.Name, projectGuid, 
+            // name seeds the new project's folder and name; an unloaded project (unmodeled, so it
+            // has no automation object) gives its hierarchy name instead.
+            return ImportProjectFile(canonicalName, prjAut != null ? prjAut.Name : (string)hierarchyName, projectGuid, 
                 aNewAdvinstProject, aNewProjLanguage, aNewProjectLicense, aIsWix);
         }
 
