@@ -780,8 +780,9 @@ namespace Microsoft.VisualStudio.Project
         /// </summary>
         public int GetPropertyValue(string pszPropName, string pszConfigName, uint storage, out string pbstrPropValue)
         {
-            pbstrPropValue = GetProjectProperty(pszPropName, false);
-            return pbstrPropValue == null ? VSConstants.E_FAIL : VSConstants.S_OK;
+            // A property the project doesn't set reads as empty (the importers ask every project).
+            pbstrPropValue = GetProjectProperty(pszPropName, false) ?? string.Empty;
+            return VSConstants.S_OK;
         }
 
         public int SetPropertyValue(string pszPropName, string pszConfigName, uint storage, string pszPropValue)
