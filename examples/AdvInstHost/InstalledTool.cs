@@ -9,12 +9,18 @@ namespace AdvInstHost
     /// <summary>
     /// What the installer tool's setup leaves on a machine: the stand-in executable (stubs/AdvinstExe)
     /// under a root folder registered as the installed version, and Windows' own uninstall key, which
-    /// every Windows machine has and Mono's registry lacks. With aInstalled false, only Windows' key.
-    /// Dispose removes what it made.
+    /// every Windows machine has and Mono's registry lacks; the tool's MSBuild targets (stubs/AdvinstTargets)
+    /// in the root folder, which the environment points projects at, as a setting for this machine.
+    /// With aInstalled false, only Windows' key. Dispose removes what it made.
     /// </summary>
     public sealed class InstalledTool : IDisposable
     {
         public static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AdvInstConsts.AIAppExe);
+
+        private const string kTargets = "AdvInstExtTasks.Targets";
+
+        // The variable (a property to MSBuild) whose folder the project's override import reads.
+        private static readonly string kTargetsVariable = AdvInstConsts.ProjectName.Replace(" ", "") + "MSBuildTargets";
 
         // The key the install watcher reads on a 64-bit system, spelled as it spells it.
         private const string kUninstallKey = @"SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
@@ -24,6 +30,7 @@ namespace AdvInstHost
         private static readonly string[] kFolders = { AdvInstConsts.AiFixedSubPath, AdvInstConsts.AiFixedSubPath.Replace('\\', Path.DirectorySeparatorChar) };
 
         private readonly bool mMadeUninstallKey;
+        private readonly string mTargetsVariable;
 
         public InstalledTool(bool aInstalled = true)
         {
@@ -41,6 +48,9 @@ namespace AdvInstHost
             }
             using (var key = Registry.LocalMachine.CreateSubKey(AdvInstConsts.AiPathRegistryVersionsPaths))
                 key.SetValue(AdvInstConsts.VersionNumber, Root);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, kTargets), Path.Combine(Root, kTargets), true);
+            mTargetsVariable = Environment.GetEnvironmentVariable(kTargetsVariable);
+            Environment.SetEnvironmentVariable(kTargetsVariable, Root);
         }
 
         /// <summary>
@@ -60,6 +70,7 @@ namespace AdvInstHost
         {
             if (Root != null)
             {
+                Environment.SetEnvironmentVariable(kTargetsVariable, mTargetsVariable);
                 Registry.LocalMachine.DeleteSubKeyTree(AdvInstConsts.AiPathRegistry, false);
                 Directory.Delete(Root, true);
             }
