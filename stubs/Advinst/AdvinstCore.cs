@@ -46,9 +46,10 @@ namespace Advinst.Interop
             public string Owner { get { return ""; } }
 
             /// <summary>
-            /// "" is the callers' "no licence" (AdvinstLicenseUtil.LicenseType.NOLICENSE).
+            /// What an unlicensed tool answers: "FREE" (AdvinstLicenseUtil.kFree, LicenseType.FREE),
+            /// which the licence checks refuse.
             /// </summary>
-            public string Type { get { return ""; } }
+            public string Type { get { return "FREE"; } }
 
             public string RegisterDate { get { return ""; } }
 

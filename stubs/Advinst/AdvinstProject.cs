@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 
 namespace Advinst.Interop
@@ -28,6 +29,11 @@ namespace Advinst.Interop
         private const string kPrimaryOutput = "PrimaryOutput";
         private const string kProductVersion = "ProductVersion";
         private const string kProductCode = "ProductCode";
+
+        /// <summary>
+        /// The tool's own settings; License Registration Mode 2 in [Settings] is its floating-licence mode.
+        /// </summary>
+        private const string kSettingsFile = @"%ProgramData%\Selbedex\" + kDocumentType + @"\Settings.ais";
         #endregion
 
         #region Data
@@ -39,10 +45,16 @@ namespace Advinst.Interop
         #endregion
 
         /// <summary>
-        /// A new project: version 1.0.0, fresh product and upgrade codes and one MSI build.
+        /// A new project: version 1.0.0, fresh product and upgrade codes and one MSI build. In
+        /// floating-licence mode the tool takes a seat from the licence server first: the stand-in's
+        /// server has none to give.
         /// </summary>
         public AdvinstProject()
         {
+            if (IsFloatingLicenseMode())
+            {
+                throw new COMException("No floating licence is available: the licence server has no free seat.");
+            }
             mProperties[kProductVersion] = "1.0.0";
             mProperties[kProductCode] = NewGuid();
             mProperties["UpgradeCode"] = NewGuid();
@@ -356,6 +368,25 @@ namespace Advinst.Interop
         #endregion
 
         #region Helpers
+        private static bool IsFloatingLicenseMode()
+        {
+            string file = Environment.ExpandEnvironmentVariables(kSettingsFile);
+            string section = null;
+            foreach (string line in File.Exists(file) ? File.ReadAllLines(file) : new string[0])
+            {
+                string text = line.Trim();
+                if (text.StartsWith("["))
+                {
+                    section = text.Trim('[', ']');
+                }
+                else if (section == "Settings" && text.Split('=').Select(p => p.Trim()).SequenceEqual(new[] { "License Registration Mode", "2" }))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         private IEnumerable<DirMember> Members(string aKind)
         {
             return mMembers.Where(m => m.Kind == aKind);

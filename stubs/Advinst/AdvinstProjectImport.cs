@@ -31,11 +31,12 @@ namespace Advinst.Interop
         }
 
         /// <summary>
-        /// Each file's Product (Package in WiX 4) gives the properties, each File element a file.
+        /// Each WiX source's (.wxs) Product (Package in WiX 4) gives the properties, each File element
+        /// a file; the other files of the list (a .wixproj's License.rtf...) are passed over.
         /// </summary>
         public void ImportWix(string[] aWixFiles)
         {
-            foreach (string wixFile in aWixFiles)
+            foreach (string wixFile in aWixFiles.Where(f => Path.GetExtension(f).Equals(".wxs", StringComparison.OrdinalIgnoreCase)))
             {
                 XElement root = XDocument.Load(wixFile).Root;
                 XElement product = root.Descendants().FirstOrDefault(e => e.Name.LocalName == "Product")
