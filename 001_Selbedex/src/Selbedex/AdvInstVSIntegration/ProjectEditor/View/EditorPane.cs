@@ -77,10 +77,12 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View
         }
 
         /// <summary>
-        /// The file node has loaded the project already.
+        /// The file node has loaded the project before the editor opened: it is loaded again through
+        /// the node, so that the designer's view models fill themselves from the load events.
         /// </summary>
         public int LoadDocData(string pszMkDocument)
         {
+            mFileNode.ReloadData();
             return VSConstants.S_OK;
         }
 
