@@ -4,8 +4,6 @@
 // what the project's own objects hold.
 using System;
 using System.IO;
-using System.Linq;
-using Microsoft.VisualStudio.Shell.Interop;
 
 namespace AdvInstHost
 {
@@ -35,13 +33,7 @@ namespace AdvInstHost
                     foreach (var reference in aip.GetReferencedProjects())
                         Console.WriteLine("  reference: " + reference.Caption);
                 }
-                IVsCfgProvider provider;
-                node.GetCfgProvider(out provider);
-                var count = new uint[1];
-                ((IVsCfgProvider2)provider).GetCfgNames(0, null, count);
-                var names = new string[count[0]];
-                ((IVsCfgProvider2)provider).GetCfgNames(count[0], names, count);
-                Console.WriteLine("configurations: " + string.Join(", ", names.OrderBy(n => n)));
+                Console.WriteLine("configurations: " + string.Join(", ", VisualStudio.ConfigurationNames(node)));
             }
             return 0;
         }

@@ -1,11 +1,13 @@
 using System;
 using System.ComponentModel.Design;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using EnvDTE;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Project.AdvInstVSIntegration;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -69,6 +71,20 @@ namespace AdvInstHost
             {
                 Marshal.Release(project);
             }
+        }
+
+        /// <summary>
+        /// The project's configuration names, sorted, as its configuration provider gives them.
+        /// </summary>
+        public static string[] ConfigurationNames(ProjectNode aProject)
+        {
+            IVsCfgProvider provider;
+            aProject.GetCfgProvider(out provider);
+            var count = new uint[1];
+            ((IVsCfgProvider2)provider).GetCfgNames(0, null, count);
+            var names = new string[count[0]];
+            ((IVsCfgProvider2)provider).GetCfgNames(count[0], names, count);
+            return names.OrderBy(n => n).ToArray();
         }
 
         /// <summary>

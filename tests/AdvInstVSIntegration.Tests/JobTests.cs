@@ -21,7 +21,7 @@ namespace AdvInstVSIntegration.Tests
     /// </summary>
     public class JobTests
     {
-        private static string NewFolder(string aName = "")
+        internal static string NewFolder(string aName = "")
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), aName)).FullName;
         }
@@ -36,22 +36,6 @@ namespace AdvInstVSIntegration.Tests
                 string.Concat(aConfigurations.Select(c => "  <PropertyGroup Condition=\" '$(Configuration)' == '" + c + "' \"><OutputPath>bin\\" + c + "\\</OutputPath>" + aProperties + "</PropertyGroup>\n")) +
                 (aAip == null ? "" : "  <ItemGroup><Compile Include=\"" + aAip + "\" /></ItemGroup>\n") + "</Project>\n");
             return file;
-        }
-
-        private static IVsCfg[] Configurations(ProjectNode aProject)
-        {
-            IVsCfgProvider provider;
-            aProject.GetCfgProvider(out provider);
-            var count = new uint[1];
-            provider.GetCfgs(0, null, count, null);
-            var configs = new IVsCfg[count[0]];
-            provider.GetCfgs(0, configs, null, null);
-            return configs;
-        }
-
-        private static string[] ConfigurationNames(ProjectNode aProject)
-        {
-            return Configurations(aProject).Cast<ProjectConfig>().Select(c => c.ConfigName).OrderBy(n => n).ToArray();
         }
 
         [Fact]
@@ -76,12 +60,12 @@ namespace AdvInstVSIntegration.Tests
                 var aip = Assert.Single(node.AdvInstFileNodes);
                 Assert.Equal(Path.Combine(Path.GetDirectoryName(node.ProjectFilePath), "Setup.aip"), aip.Url);
                 Assert.Equal(new[] { "Msi", "Store" }, aip.AdvinstProject.ProjectObject.Builds.Select(b => b.Name));
-                Assert.Equal(new[] { "All", "Msi", "Store" }, ConfigurationNames(node));
+                Assert.Equal(new[] { "All", "Msi", "Store" }, VisualStudio.ConfigurationNames(node));
 
                 ErrorHandler.ThrowOnFailure(((IVsHierarchyDeleteHandler)node).DeleteItem((uint)__VSDELETEITEMOPERATION.DELITEMOP_RemoveFromProject, aip.ID));
 
                 Assert.Empty(node.AdvInstFileNodes);
-                Assert.Equal(new[] { "All" }, ConfigurationNames(node));
+                Assert.Equal(new[] { "All" }, VisualStudio.ConfigurationNames(node));
             }
         }
 
@@ -99,7 +83,7 @@ namespace AdvInstVSIntegration.Tests
             {
                 var node = new VisualStudio().Open(file);
                 var page = new AdvInstDebugPropertyPage();
-                var configs = Configurations(node);
+                var configs = PropertyPageTests.Configurations(node);
                 page.SetObjects((uint)configs.Length, configs);
                 var control = (AdvInstDebugPropertyControl)page.Control;
                 Assert.Equal("App1", control.DebugAppId);
@@ -111,9 +95,9 @@ namespace AdvInstVSIntegration.Tests
                 node.Save(null, 1, 0);
 
                 var reloaded = new VisualStudio().Open(file);
-                Assert.All(Configurations(reloaded).Cast<ProjectConfig>(), c => Assert.Equal("App2", c.GetConfigurationProperty("DebugAppId", false)));
+                Assert.All(PropertyPageTests.Configurations(reloaded).Cast<ProjectConfig>(), c => Assert.Equal("App2", c.GetConfigurationProperty("DebugAppId", false)));
                 page = new AdvInstDebugPropertyPage();
-                configs = Configurations(reloaded);
+                configs = PropertyPageTests.Configurations(reloaded);
                 page.SetObjects((uint)configs.Length, configs);
                 control = (AdvInstDebugPropertyControl)page.Control;
                 Assert.Equal("App2", control.DebugAppId);

@@ -20,11 +20,6 @@ namespace AdvInstVSIntegration.Tests
 {
     public class LicenceTests
     {
-        private static string NewFolder()
-        {
-            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-        }
-
         private static Solution SolutionOf(Func<Project> aProject, Func<object[], object> aAddFromTemplate = null)
         {
             return Fake.Of<Solution>(new Answers
@@ -39,7 +34,7 @@ namespace AdvInstVSIntegration.Tests
         {
             using (new InstalledTool())
             {
-                var aip = new VisualStudio().Create(Path.Combine(NewFolder(), "Store"), "Store", Path.Combine("Uwp", "UwpProject.aiproj")).AdvInstFileNodes.Single();
+                var aip = new VisualStudio().Create(Path.Combine(JobTests.NewFolder(), "Store"), "Store", Path.Combine("Uwp", "UwpProject.aiproj")).AdvInstFileNodes.Single();
                 // The designer's ProjectDesignerViewModel makes a BuildViewModel per build, which makes the
                 // UwpViewModel; their property-grid base needs WPF (CollectionViewSource) in its constructor,
                 // which Mono lacks. Followed through the code instead: the UWP view model is given what its
@@ -62,10 +57,10 @@ namespace AdvInstVSIntegration.Tests
         public void InFloatingLicenceModeAcquiringTheLicenceGetsNoProjectObject()
         {
             var programData = Environment.GetEnvironmentVariable("ProgramData");
-            Environment.SetEnvironmentVariable("ProgramData", NewFolder());
+            Environment.SetEnvironmentVariable("ProgramData", JobTests.NewFolder());
             var settings = Environment.ExpandEnvironmentVariables(@"%ProgramData%\Selbedex\" + AdvInstConsts.ProjectName + @"\Settings.ais");
             File.WriteAllText(settings, "[Settings]\nLicense Registration Mode = 2\n");
-            var dir = NewFolder();
+            var dir = JobTests.NewFolder();
             ReadyStateTests.WriteAip(Path.Combine(dir, "Setup.aip"), "Msi", AdvInstConsts.MSIBUILDTYPE);
             try
             {
@@ -98,7 +93,7 @@ namespace AdvInstVSIntegration.Tests
         [Fact]
         public void ConvertedWixProjectGetsAnAipOfItsWxsAndPassesOverItsOtherFiles()
         {
-            var solutionDir = NewFolder() + Path.DirectorySeparatorChar;
+            var solutionDir = JobTests.NewFolder() + Path.DirectorySeparatorChar;
             var wixDir = Directory.CreateDirectory(Path.Combine(solutionDir, "Setup")).FullName;
             var files = new[] { Path.Combine(wixDir, "Product.wxs"), Path.Combine(wixDir, "License.rtf") };
             File.WriteAllText(files[0], "<Wix xmlns=\"http://schemas.microsoft.com/wix/2006/wi\"><Product Id=\"*\" Name=\"Demo\" Version=\"2.1.0\" Manufacturer=\"Acme\">"

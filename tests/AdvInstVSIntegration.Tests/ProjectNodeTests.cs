@@ -55,24 +55,13 @@ namespace AdvInstVSIntegration.Tests
             IVsCfgProvider provider;
             node.GetCfgProvider(out provider);
             Assert.Equal("AdvInstConfigProvider", provider.GetType().Name);
-            Assert.Equal(new[] { "Debug", "Release" }, ConfigurationNames(node));
+            Assert.Equal(new[] { "Debug", "Release" }, VisualStudio.ConfigurationNames(node));
 
             var aip = Assert.Single(node.AdvInstFileNodes);
             Assert.Equal(Path.Combine(dir, "Setup.aip"), aip.Url);
             var reference = Assert.IsType<AdvinstProjectReferenceNode>(Assert.Single(aip.GetReferencedProjects()));
             Assert.Equal("App", reference.Caption);
             Assert.Equal(new[] { "PrimaryOutput" }, reference.GetOutputs());
-        }
-
-        private static string[] ConfigurationNames(AdvInstProjectNode aNode)
-        {
-            IVsCfgProvider provider;
-            aNode.GetCfgProvider(out provider);
-            var count = new uint[1];
-            ((IVsCfgProvider2)provider).GetCfgNames(0, null, count);
-            var names = new string[count[0]];
-            ((IVsCfgProvider2)provider).GetCfgNames(count[0], names, count);
-            return names.OrderBy(n => n).ToArray();
         }
 
         [Fact]
@@ -96,7 +85,7 @@ namespace AdvInstVSIntegration.Tests
 
             Assert.Contains(reloaded.ProjectObject.Builds, b => b.Name == "Store" && b.Type == AdvInstConsts.UWPBUILDTYPE);
             var builds = reloaded.ProjectObject.Builds.Select(b => b.Name);
-            Assert.Equal(builds.Concat(new[] { "All" }).OrderBy(n => n), ConfigurationNames(node));
+            Assert.Equal(builds.Concat(new[] { "All" }).OrderBy(n => n), VisualStudio.ConfigurationNames(node));
         }
 
         [Fact]

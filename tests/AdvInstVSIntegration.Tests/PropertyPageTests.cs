@@ -19,7 +19,7 @@ namespace AdvInstVSIntegration.Tests
             mNoTool.Dispose();
         }
 
-        private static object[] Configurations(ProjectNode aProject)
+        internal static IVsCfg[] Configurations(ProjectNode aProject)
         {
             IVsCfgProvider provider;
             aProject.GetCfgProvider(out provider);
