@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> mProperties;
 
@@ -23,9 +23,13 @@ namespace System.Management
         {
             get { return mProperties.TryGetValue(aPropertyName, out object value) ? value : null; }
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> mObjects;
 
@@ -38,9 +42,13 @@ namespace System.Management
         {
             return mObjects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string mPath;
 
@@ -83,6 +91,10 @@ namespace System.Management
                 }));
             }
             return new ManagementObjectCollection(objects);
+        }
+
+        public void Dispose()
+        {
         }
     }
 

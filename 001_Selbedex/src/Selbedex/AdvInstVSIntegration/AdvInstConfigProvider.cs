@@ -165,8 +165,14 @@ namespace Selbedex.AdvInstVSIntegration
             // But strip of the {0} and do not include it in the comparison
             string configEnd = configString.Substring(configStart + "{0}".Length);
 
+            // A condition that does not open as a configuration condition names none
+            if (!aConditionString.StartsWith(configString.Substring(0, configStart)))
+                return null;
+
             // Find the location of the closing of the configuration string in the condition
             int configEndLocation = aConditionString.IndexOf(configEnd, configStart);
+            if (configEndLocation < 0)
+                return null;
 
             // Now parse out the condition with a starting and ending condition
             return aConditionString.Substring(configStart, configEndLocation - configStart);

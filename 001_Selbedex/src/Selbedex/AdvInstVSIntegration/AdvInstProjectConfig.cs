@@ -158,6 +158,8 @@ namespace Selbedex.AdvInstVSIntegration
                     // Both buffers are freed even if LaunchDebugTargets2 throws, and only after
                     // the call has returned.
                     Marshal.FreeCoTaskMem(guidsPtr);
+                    // The strings the structure was marshalled with are freed with it.
+                    Marshal.DestroyStructure(pdebugTargetInfo, typeof(VsDebugTargetInfo2));
                     Marshal.FreeHGlobal(pdebugTargetInfo);
                 }
         }

@@ -115,9 +115,8 @@ namespace Selbedex.AdvInstVSIntegration
         public void AddOutputToImport(string aOutput)
         {
             var outputs = ItemNode.GetMetadata(OutputsToImportMetadata);
-            // This is a substring test on the whole joined string, so an output whose name is
-            // contained in an existing entry is treated as present.
-            if (outputs.Contains(aOutput))
+            // Only an entry equal to the output counts as present.
+            if (outputs.Split(';').Contains(aOutput))
                 return;
 
             if (string.IsNullOrEmpty(outputs))
@@ -131,8 +130,8 @@ namespace Selbedex.AdvInstVSIntegration
         }
 
         /// <summary>
-        /// Removes the first entry that starts with the given output, once the substring test finds
-        /// it anywhere in the list.
+        /// Removes the first entry that is the given output, or that output with a publish profile
+        /// after '#', once the substring test finds it anywhere in the list.
         /// </summary>
         public void RemoveOutputToImport(string aOutput)
         {
@@ -144,9 +143,9 @@ namespace Selbedex.AdvInstVSIntegration
                 var items = outputs.Split(';');
 
                 var outputList = new List<string>(items);
-                // Only one entry is removed; if no entry starts with the output, FirstOrDefault
-                // yields null and Remove changes nothing.
-                outputList.Remove(outputList.FirstOrDefault(t => t.StartsWith(aOutput)));
+                // Only one entry is removed; if no entry is the output, FirstOrDefault yields null
+                // and Remove changes nothing.
+                outputList.Remove(outputList.FirstOrDefault(t => t == aOutput || t.StartsWith(aOutput + "#")));
                 // Joining again keeps the remaining order, for example "A;B;C" without "B" becomes
                 // "A;C".
                 outputs = string.Join(";", outputList.ToArray());

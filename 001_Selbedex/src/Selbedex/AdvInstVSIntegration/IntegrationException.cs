@@ -22,5 +22,10 @@ namespace Selbedex.AdvInstVSIntegration
             : base(aMessage, aInnerException)
         {
         }
+
+        protected IntegrationException(System.Runtime.Serialization.SerializationInfo aInfo, System.Runtime.Serialization.StreamingContext aContext)
+            : base(aInfo, aContext)
+        {
+        }
     }
 }

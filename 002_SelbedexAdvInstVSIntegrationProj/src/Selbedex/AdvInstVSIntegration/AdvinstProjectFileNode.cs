@@ -42,6 +42,7 @@ namespace Selbedex.AdvInstVSIntegration
         private string mCurrentConfiguration;
         private string mCurrentPlatform;
         private uint mSolutionEventsCookie;
+        private uint mFileChangeCookie;
 
         private bool IsAipFile
         {
@@ -202,13 +203,12 @@ namespace Selbedex.AdvInstVSIntegration
 
         private void InitChangeFileEventsListener()
         {
-            uint @uint;
             var hr = GetService(typeof(IVsFileChangeEx)) as IVsFileChangeEx;
             if (hr != null)
             {
                 // Only timestamp changes are watched, so a rewrite of the file on disk triggers
-                // FilesChanged. The cookie is thrown away, so this advise is never removed.
-                hr.AdviseFileChange(Url, (uint)_VSFILECHANGEFLAGS.VSFILECHG_Time, this, out @uint);
+                // FilesChanged. The cookie is kept, so Dispose removes this advise.
+                hr.AdviseFileChange(Url, (uint)_VSFILECHANGEFLAGS.VSFILECHG_Time, this, out mFileChangeCookie);
             }
         }
 
@@ -297,7 +297,8 @@ namespace Selbedex.AdvInstVSIntegration
         /// <summary>
         /// The three branches below all save first, but only when the engine is Ready, and then
         /// open the file in the external editor. The Open and double-click branches apply only to
-        /// .aip files that are not MSI packages. Everything else goes to the base class.
+        /// .aip files that are not MSI packages, while the project object is loaded. Everything
+        /// else goes to the base class.
         /// </summary>
         protected override int ExecCommandOnNode(Guid cmdGroup, uint cmd, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
@@ -316,7 +317,7 @@ namespace Selbedex.AdvInstVSIntegration
                 return VSConstants.S_OK;
             }
 
-            if (cmdGroup == VsMenus.GuidStandardCommandSet97 && cmd == (uint)VSConstants.VSStd97CmdID.Open && IsAipFile && !AdvinstProject.ProjectObject.IsMsiPackage)
+            if (cmdGroup == VsMenus.GuidStandardCommandSet97 && cmd == (uint)VSConstants.VSStd97CmdID.Open && IsAipFile && AdvinstProject != null && !AdvinstProject.ProjectObject.IsMsiPackage)
             {
                 if (advinsNode != null && advinsNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
                 {
@@ -455,6 +456,7 @@ namespace Selbedex.AdvInstVSIntegration
         {
             ((AdvInstProjectNode)ProjectMgr).AdvinstStateChanging -= OnStateChanging;
             Solution.UnadviseSolutionEvents(mSolutionEventsCookie);
+            (GetService(typeof(IVsFileChangeEx)) as IVsFileChangeEx)?.UnadviseFileChange(mFileChangeCookie);
             UpdateAdvinstState(kDisposedState);
             base.Dispose(disposing);
         }

@@ -139,9 +139,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                 return;
             }
 
-            SaveTree();
-
-            DialogResult = true;
+            DialogResult = SaveTree();
         }
 
         private void BtnCancel_Click(object sender, RoutedEventArgs e)
@@ -219,10 +217,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
 
         /// <summary>
         /// Sends one add or remove notification for every group of every project the automation
-        /// model can find, changed or not. Any exception stops the loop and is only logged, so
-        /// later groups are not notified.
+        /// model can find, changed or not. Any exception stops the loop and is logged, so later
+        /// groups are not notified, and false is returned.
         /// </summary>
-        private void SaveTree()
+        private bool SaveTree()
         {
             AdvInstLogger.Info(string.Format(CultureInfo.CurrentCulture, "{0}: Entering SaveTree()", ToString()));
             try
@@ -256,8 +254,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                 AdvInstLogger.Error(aEx);
                 System.Diagnostics.Trace.TraceError(aEx.Message);
                 System.Diagnostics.Trace.TraceError(aEx.StackTrace);
+                return false;
             }
             AdvInstLogger.Info(string.Format(CultureInfo.CurrentCulture, "{0}: Exit SaveTree()", ToString()));
+            return true;
         }
         
         #endregion
@@ -281,6 +281,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
             }
 
             var lIconHandle = GetIconWithImageList(lHierarchy, VSITEMIDROOT);
+            // The image list and the shell hand over icons of our own; the hierarchy keeps its own.
+            var lOwnsIcon = lIconHandle != IntPtr.Zero;
             if (lIconHandle == IntPtr.Zero)
             {
                 // Try to get the icon the "old" way.
@@ -292,7 +294,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                     var lProject = AdvInstAutomationUtil.FindProjectById(mAdvinstManager.ServiceProvider, aProjectId);
                     
                     // Getting the icon failed, get the standard file icon.
-                    lIconHandle = GetShellIcon(lProject.FullName);
+                    lIconHandle = GetShellIcon(lProject?.FullName);
+                    lOwnsIcon = true;
                 }
 
             }
@@ -300,8 +303,13 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
             // Did we succeed in getting the icon?
             if (lIconHandle != IntPtr.Zero)
             {
-                // We got the icon, return it.
-                return Bitmap.FromHicon(lIconHandle);
+                // We got the icon, return it; the bitmap is a copy, so an icon of our own is destroyed.
+                var lBitmap = Bitmap.FromHicon(lIconHandle);
+                if (lOwnsIcon)
+                {
+                    ExtUtils.IconExtractor.NativeMethods.DestroyIcon(lIconHandle);
+                }
+                return lBitmap;
             }
             // We did not get the icon.
             return null;

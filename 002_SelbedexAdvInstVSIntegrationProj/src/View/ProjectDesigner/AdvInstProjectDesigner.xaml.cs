@@ -40,12 +40,17 @@ public partial class AdvInstProjectDesigner : UserControl, IDisposable
 
       mAdvinstDataProvider = aAdvinstDataProvider;
       // The overlay is rebuilt whenever the provider reports a state change.
-      mAdvinstDataProvider.AdvinstStateChanging += (s, e) => UpdateView(e.NewValue);
+      mAdvinstDataProvider.AdvinstStateChanging += OnAdvinstStateChanging;
 
       // With no project loaded, no signature handler is attached and the tab keeps its default
       // visibility.
       AttachProjectLoadedHandlers(aAdvinstDataProvider.AdvinstProject);
       UpdateView(aAdvinstState);
+    }
+
+    void OnAdvinstStateChanging(object aSender, VsIntegration.StateChangedEventArgs aArgs)
+    {
+        UpdateView(aArgs.NewValue);
     }
 
     void AttachProjectLoadedHandlers(AdvinstProjectExtender aProject)
@@ -116,6 +121,9 @@ public partial class AdvInstProjectDesigner : UserControl, IDisposable
     protected virtual void Dispose(bool aDispose)
     {
       (this.DataContext as ProjectDesignerViewModel).Dispose();
+      mAdvinstDataProvider.AdvinstStateChanging -= OnAdvinstStateChanging;
+      if (mAdvinstDataProvider.AdvinstProject != null)
+        mAdvinstDataProvider.AdvinstProject.DigiSignUpdated -= Project_DigiSignUpdated;
     }
 
     /// <summary>

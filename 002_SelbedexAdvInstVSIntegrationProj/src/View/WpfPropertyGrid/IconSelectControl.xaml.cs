@@ -60,6 +60,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 						Bitmap bitmap = icon.ToBitmap();
 						MemoryStream stream = new MemoryStream();
 						bitmap.Save(stream, ImageFormat.Png);
+						// The PNG copy is all that is kept; the GDI objects are released.
+						bitmap.Dispose();
+						icon.Dispose();
 						BitmapImage bimage = new BitmapImage();
 						bimage.BeginInit();
 						// Save leaves the stream at its end; rewind it so BitmapImage reads the

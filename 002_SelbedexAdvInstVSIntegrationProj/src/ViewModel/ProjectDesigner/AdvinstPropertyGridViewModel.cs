@@ -31,7 +31,18 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
 
         protected override void RegisterProjectEvents()
         {
+            // Removed first, so a project is never subscribed to twice.
+            Project.ReadOnlyChanged -= ReadOnlyChanged;
             Project.ReadOnlyChanged += ReadOnlyChanged;
+        }
+
+        protected override void Dispose(bool aDispose)
+        {
+            base.Dispose(aDispose);
+            if (Project != null)
+            {
+                Project.ReadOnlyChanged -= ReadOnlyChanged;
+            }
         }
 
         void ReadOnlyChanged(object sender, bool aValue)

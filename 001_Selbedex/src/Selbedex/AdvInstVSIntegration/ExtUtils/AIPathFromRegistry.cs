@@ -168,27 +168,29 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             try
             {
                 string advinstPath = string.Empty;
-                RegistryKey verKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.ExtensionVsPathRegistry);
-                if (verKey == null)
+                using (RegistryKey verKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.ExtensionVsPathRegistry))
                 {
-                    return string.Empty;
+                    if (verKey == null)
+                    {
+                        return string.Empty;
+                    }
+
+                    object advinstExe = verKey.GetValue("AdvinstPath");
+                    if (advinstExe == null)
+                    {
+                        return string.Empty;
+                    }
+
+                    advinstPath = advinstExe.ToString();
+                    if (!File.Exists(advinstPath))
+                    {
+                        return string.Empty;
+                    }
+
+                    verKey.Close();
+
+                    return advinstPath;
                 }
-
-                object advinstExe = verKey.GetValue("AdvinstPath");
-                if (advinstExe == null)
-                {
-                    return string.Empty;
-                }
-
-                advinstPath = advinstExe.ToString();
-                if (!File.Exists(advinstPath))
-                {
-                    return string.Empty;
-                }
-
-                verKey.Close();
-
-                return advinstPath;
             }
             catch (Exception ex)
             {
@@ -309,8 +311,8 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                     }
 
                     // When the requested version is not registered, the newest installed root is
-                    // used instead.
-                    if (string.IsNullOrEmpty(rootPath))
+                    // used instead; the newest itself, registered with no path, has none.
+                    if (string.IsNullOrEmpty(rootPath) && !aVersion.Equals(GetLatestAdvinstVer()))
                     {
                         rootPath = GetLatestVerRootPath();
                     }

@@ -94,6 +94,8 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             foreach (var eachUninstall in unInstalled)
                 AdvinstUninstalled(this, new AdvinstInstallEventArgs(eachUninstall.Version));
 
+            // the next change is compared with this state
+            mUninstallKeyBaseSnaphot = newState;
 
         }
 

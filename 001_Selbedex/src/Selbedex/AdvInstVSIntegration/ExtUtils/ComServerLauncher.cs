@@ -74,7 +74,8 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                 return mCurrentServer;
             }
             // Subscribing to Exited clears the reference when the server process ends, so
-            // CurrentServer never points to a dead process for long.
+            // CurrentServer never points to a dead process for long; a server that was replaced
+            // before it ended leaves the newer one in place.
             private set
             {
                 if (mCurrentServer != value)
@@ -84,7 +85,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                     {
                         //We make sure not to create a memory leak by setting the reference to null when the AI server exits
                         mCurrentServer.EnableRaisingEvents = true;
-                        mCurrentServer.Exited += (s, e) => CurrentServer = null;
+                        mCurrentServer.Exited += (s, e) => { if (ReferenceEquals(mCurrentServer, s)) CurrentServer = null; };
                     }
                 }
             }
@@ -112,7 +113,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             {
                 //If we are using a specific project, just reregister the object if its the same version as CurrentServer
                 //or use the current server. Otherwise use the highest available installed.
-                if (AiUtils.IsValidAip(aAipFilePath) || CurrentVersion == aipVersion)
+                if (!AiUtils.IsValidAip(aAipFilePath) || CurrentVersion == aipVersion)
                 {
                     //The server might have been unregistered so we register it again
                     RegisterComProxy(CurrentServer.MainModule.FileName);
@@ -296,24 +297,29 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         private List<Process> GetRunningServers()
         {
             var aiProcesses = new List<Process>();
-            var searcher = new ManagementClass("Win32_Process");
-            var processes = searcher.GetInstances();
-            foreach (ManagementObject mo in processes)
+            using (var searcher = new ManagementClass("Win32_Process"))
+            using (var processes = searcher.GetInstances())
             {
-                try
+                foreach (ManagementObject mo in processes)
                 {
-                    if (!mo["Name"].ToString().StartsWith("advinst"))
-                        continue;
-
-                    var cmdLine = mo["CommandLine"];
-                    if (cmdLine != null && cmdLine.ToString().EndsWith(STARTCOMSERVERARG))
+                    using (mo)
                     {
-                        aiProcesses.Add(Process.GetProcessById(int.Parse(mo["ProcessId"].ToString())));
+                        try
+                        {
+                            if (!mo["Name"].ToString().StartsWith("advinst"))
+                                continue;
+
+                            var cmdLine = mo["CommandLine"];
+                            if (cmdLine != null && cmdLine.ToString().EndsWith(STARTCOMSERVERARG))
+                            {
+                                aiProcesses.Add(Process.GetProcessById(int.Parse(mo["ProcessId"].ToString())));
+                            }
+                        }
+                        catch
+                        {
+                            continue;
+                        }
                     }
-                }
-                catch
-                {
-                    continue;
                 }
             }
             return aiProcesses;

@@ -114,8 +114,9 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                                                             .FirstOrDefault();
                             groupOutputs = groupOutputs.Where(f => f != webCfgFile);
                             // Dictionary Add throws if PrimaryOutput already exists for this
-                            // project.
-                            projInfo.Groups.Add("PrimaryOutput", new List<string>() { webCfgFile });
+                            // project. A site without a web.config file gets no PrimaryOutput.
+                            if (webCfgFile != null)
+                                projInfo.Groups.Add("PrimaryOutput", new List<string>() { webCfgFile });
                         }
                         
                         projInfo.Groups.Add(groupName, groupOutputs);

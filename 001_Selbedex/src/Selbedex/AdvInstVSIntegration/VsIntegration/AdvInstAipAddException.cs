@@ -12,5 +12,10 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
             : base(aMessage)
         {
         }
+
+        protected AdvInstAipAddException(System.Runtime.Serialization.SerializationInfo aInfo, System.Runtime.Serialization.StreamingContext aContext)
+            : base(aInfo, aContext)
+        {
+        }
     }
 }

@@ -339,7 +339,8 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 		public override int Close()
 		{
 			// Per-configuration data is released before base.Close tears down the configuration
-			// provider.
+			// provider. The install monitor stops with the project.
+			mAdvinstMonitor.Dispose();
 			this.ReleaseAdvinstUwpData();
 			System.GC.Collect();
 			return base.Close();
@@ -770,6 +771,8 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
                 // transparent key colour.
                 Bitmap bitmapImageInverted = VsThemeUtil.GetInvertedBitmap(uiShell, bitmapImage, Color.Magenta, backgroundColor);
                 imageList.Images.Add(bitmapImageInverted);
+                // The themed copy is what the list keeps; the plain copy is released.
+                bitmapImage.Dispose();
             }
 
             foreach (var img in mProjectNodeImageList.Images)
@@ -777,6 +780,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
                 Bitmap bitmapImage = new Bitmap((Image) img);
                 Bitmap bitmapImageInverted = VsThemeUtil.GetInvertedBitmap(uiShell, bitmapImage, Color.Magenta, backgroundColor);
                 imageList.Images.Add(bitmapImageInverted);
+                bitmapImage.Dispose();
             }
 
             ImageHandler.ImageList = imageList;
@@ -821,6 +825,10 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 				{
 					AdvInstLogger.Error(ex);
 					UiNotificationHelper.ShowError(Site, ex.Message);
+					// A failure while leaving NotInstalled, before the field changed, makes the
+					// assignment below do nothing: the monitor stopped for the change starts again.
+					if (oldState == AdvinstState.NotInstalled && mAdvinstCurrentState == oldState)
+						mAdvinstMonitor.Start();
 					this.AdvinstCurrentState = oldState;
 				}
 			}

@@ -49,8 +49,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner.DigiS
             // Example: 5 March 2024 at 2:07:09 PM gives "CN=TestCert_2024_3_5_2-7-9". The "h"
             // format is a 12-hour clock, so morning and afternoon times can produce the same
             // subject.
-            this.mSubject = kSubjectPrefix + DateTime.Now.ToString(kSubjectDateFormat);
-            this.mFriendlyName = kDefaultFriendlyName;
+            // Set through the properties, so the bound fields and the OK button are notified.
+            this.Subject = kSubjectPrefix + DateTime.Now.ToString(kSubjectDateFormat);
+            this.FriendlyName = kDefaultFriendlyName;
         }
 
         private void ButtonOK_Click(object sender, RoutedEventArgs e)

@@ -37,6 +37,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 IntPtr hwndOwner = AdvInstAutomationUtil.GetParentHWnd(mServiceProvider);
                 WindowHelper.ShowModal(messageDialog, hwndOwner);
                 ret = messageDialog.DialogResult.GetValueOrDefault();
+                messageDialog.Dispose();
             }
 
             // Reached with false only when the user gave up while the tool was still missing.

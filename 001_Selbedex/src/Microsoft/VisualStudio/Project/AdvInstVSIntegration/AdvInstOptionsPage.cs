@@ -36,26 +36,30 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         public AdvInstOptionsPage()
         {
             //read the path of the advinst IDE from the registry
-            RegistryKey aiPathRegKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.AiPathRegistry);
-            // A missing key, or a missing subkey, keeps the default path from the field
-            // initializer.
-            if (aiPathRegKey == null)
+            using (RegistryKey aiPathRegKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.AiPathRegistry))
             {
-                return;
-            }
+                // A missing key, or a missing subkey, keeps the default path from the field
+                // initializer.
+                if (aiPathRegKey == null)
+                {
+                    return;
+                }
 
-            RegistryKey extForVS = aiPathRegKey.OpenSubKey("Extension for VS\\");
-            if (extForVS == null)
-            {
-                return;
-            }
+                using (RegistryKey extForVS = aiPathRegKey.OpenSubKey("Extension for VS\\"))
+                {
+                    if (extForVS == null)
+                    {
+                        return;
+                    }
 
-            object value = extForVS.GetValue("AdvinstPath");
+                    object value = extForVS.GetValue("AdvinstPath");
 
-            if (value != null)
-            {
-                //Store the current specified path.
-                mAiFullPath = value.ToString();
+                    if (value != null)
+                    {
+                        //Store the current specified path.
+                        mAiFullPath = value.ToString();
+                    }
+                }
             }
         }
 
@@ -65,39 +69,46 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             {
                 base.OnApply(e);
 
-                // The comparison ignores case; a path equal to the current default is not written,
-                // so the stored override never just duplicates the default.
-                if (string.Compare(AIPathFromRegistry.GetLatestVerExePath(), AiFullPath, true) == 0)
+                // The comparison ignores case; a path equal to the current one is not written. When
+                // no stored path is in use (none, or its file is gone), that path is the default,
+                // and a stored one is removed, so the next session reads the default too.
+                bool isCurrentPath = string.Compare(AIPathFromRegistry.GetLatestVerExePath(), AiFullPath, true) == 0;
+                if (isCurrentPath && !string.IsNullOrEmpty(AIPathFromRegistry.GetUserSpecifiedExePath()))
                 {
-                    //if the path is default or equal to the new path, do not write in the registry
+                    //if the path is equal to the stored path in use, do not write in the registry
                     return;
                 }
 
                 //write in the HKCU, because it's not known if the user installed as local or domain
-                RegistryKey aiPathRegKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.AiPathRegistry, true);
-                // If the base key is missing, the subkey is never created, and the chosen path is
-                // not saved.
-                if (aiPathRegKey == null)
+                using (RegistryKey aiPathRegKey = Registry.CurrentUser.OpenSubKey(AdvInstConsts.AiPathRegistry, true))
                 {
-                    //if we don't have AI installed, the key is not there
-                    return;
-                }
+                    // If the base key is missing, the subkey is never created, and the chosen path is
+                    // not saved.
+                    if (aiPathRegKey == null)
+                    {
+                        //if we don't have AI installed, the key is not there
+                        return;
+                    }
 
-                RegistryKey extForVS = aiPathRegKey.OpenSubKey("Extension for VS\\", true);
-                if (extForVS == null)
-                {
-                    //create the key
-                    extForVS = aiPathRegKey.CreateSubKey("Extension for VS\\");
-                }
+                    RegistryKey extForVS = aiPathRegKey.OpenSubKey("Extension for VS\\", true);
+                    if (extForVS == null)
+                    {
+                        //create the key
+                        extForVS = aiPathRegKey.CreateSubKey("Extension for VS\\");
+                    }
 
-                //set the value
-                if (string.IsNullOrEmpty(AiFullPath))
-                {
-                    extForVS.DeleteValue("AdvinstPath", false);
-                }
-                else
-                {
-                    extForVS.SetValue("AdvinstPath", AiFullPath);
+                    using (extForVS)
+                    {
+                        //set the value
+                        if (string.IsNullOrEmpty(AiFullPath) || isCurrentPath)
+                        {
+                            extForVS.DeleteValue("AdvinstPath", false);
+                        }
+                        else
+                        {
+                            extForVS.SetValue("AdvinstPath", AiFullPath);
+                        }
+                    }
                 }
             }
             catch (Exception exception)
@@ -166,17 +177,25 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
         /// <summary>
         /// The language list is fetched once for each process; a server launch here happens the
-        /// first time the type is used, and a failure makes the type unusable.
+        /// first time the type is used. A failure is logged and leaves the list empty.
         /// </summary>
         static AdvinstLangTypeConverter()
         {
-			//start advanced installer if it was not started yet
-			if (ComServerLauncher.Instance.CurrentServer == null || ComServerLauncher.Instance.CurrentServer.HasExited)
-			{
-				ComServerLauncher.Instance.LaunchServer("");
-	        }
+            try
+            {
+                //start advanced installer if it was not started yet
+                if (ComServerLauncher.Instance.CurrentServer == null || ComServerLauncher.Instance.CurrentServer.HasExited)
+                {
+                    ComServerLauncher.Instance.LaunchServer("");
+                }
 
-            kSupportedLanguages = ((IAdvinstCore)new AdvinstCoreClass()).SupportedLanguages;
+                kSupportedLanguages = ((IAdvinstCore)new AdvinstCoreClass()).SupportedLanguages;
+            }
+            catch (Exception exception)
+            {
+                AdvInstLogger.Error(exception);
+                kSupportedLanguages = new string[0];
+            }
         }
 
         public override bool GetStandardValuesSupported(ITypeDescriptorContext context)

@@ -160,8 +160,12 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 }
 
                 // create a new Advanced Installer project/file
-                mAdvinstImporter.ImportProject(project, true,
+                hr = mAdvinstImporter.ImportProject(project, true,
 					string.Empty, string.Empty, false);
+                if (hr != VSConstants.S_OK)
+                {
+                    return hr;
+                }
             }
 
             return VSConstants.S_OK;

@@ -493,13 +493,14 @@ namespace Selbedex.AdvInstVSIntegration.VsPackage.Utils
                 return;
             }
 
-            // Deleting a build does not mark the project modified, unlike AddBuild.
+            // Deleting a build marks the project modified, as AddBuild does.
             ProjectObject.DeleteBuild(build);
 
             //fire notification
             NotifyAipBuildDeleted(
                 new AipBuildDeletedEventArgs(aName)
             );
+            NotifyProjectModified(true);
         }
 
         public void UpdateProjectOutputs()

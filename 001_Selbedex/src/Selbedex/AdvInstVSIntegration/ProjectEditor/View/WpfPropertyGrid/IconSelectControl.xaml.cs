@@ -60,6 +60,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
                         // rewound first because the save left its position at the end.
                         MemoryStream memory = new MemoryStream();
                         bitmap.Save(memory, ImageFormat.Png);
+                        // The PNG copy is all that is kept; the GDI objects are released.
+                        bitmap.Dispose();
+                        sysicon.Dispose();
                         BitmapImage bitmapimage = new BitmapImage();
                         bitmapimage.BeginInit();
                         memory.Seek(0, System.IO.SeekOrigin.Begin);

@@ -40,10 +40,22 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             {
                 // Any change to install parameters re-reads every property, because the getters
                 // below query the project each time.
-                Project.InstallParamsUpdated += (s, e) =>
-                {
-                    Refresh();
-                };
+                Project.InstallParamsUpdated += OnInstallParamsUpdated;
+            }
+        }
+
+        private void OnInstallParamsUpdated(object aSender, ProjectEventArgs aArgs)
+        {
+            Refresh();
+        }
+
+        protected override void Dispose(bool aDispose)
+        {
+            base.Dispose(aDispose);
+
+            if (Project != null)
+            {
+                Project.InstallParamsUpdated -= OnInstallParamsUpdated;
             }
         }
 

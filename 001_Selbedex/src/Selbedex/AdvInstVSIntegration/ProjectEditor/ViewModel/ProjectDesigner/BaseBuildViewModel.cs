@@ -27,8 +27,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                 Id = aBuild.Id;
 
                 // Subscribes here as well as in RegisterProjectEvents; if both run, each update is
-                // handled twice.
-                Project.AipBuildUpdated += AipBuildUpdated;
+                // handled twice. Without a project there is nothing to subscribe to.
+                if (Project != null)
+                    Project.AipBuildUpdated += AipBuildUpdated;
             }
         }
 

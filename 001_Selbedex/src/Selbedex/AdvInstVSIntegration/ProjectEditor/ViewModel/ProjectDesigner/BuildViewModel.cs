@@ -127,6 +127,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         protected override void Dispose(bool aDispose)
         {
             base.Dispose(aDispose);
+            if (Project != null)
+            {
+                Project.LaunchConditionsUpdated -= LaunchConditionsUpdated;
+            }
             // The children are disposed after the base, which has already released the shared
             // build reference.
             Uwp.Dispose();

@@ -785,6 +785,13 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             }
 
 
+            // Only the project's source stays selected; the store is no longer on by default.
+            this.IsFromStore = false;
+            this.IsFromDisk = false;
+            this.IsFromAzure = false;
+            this.IsFromDeviceGruard = false;
+            this.IsTrustedSigning = false;
+
             switch (digiSign.CertificateSource)
             {
                 case CertificateSource.certsrousrNone:
@@ -962,11 +969,15 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             {
                 digiSign.CertificateSource = CertificateSource.certsrcTrustedSigning;
 
-                var trustedSigning = mDataProvider.AdvinstProject.DigiSignTrustedSigning;
-                trustedSigning.TrustedSignerEndPoint = TrustedEndPoint;
-                trustedSigning.TrustedSignerAccountName = TrustedAccountName;
-                trustedSigning.TrustedSignerCertName = TrustedCertName;
-                trustedSigning.TrustedSignerCorrelationID = TrustedCorrelationId;
+                // As in LoadData, the fields are written only when the project has the object.
+                if (SupportsTrustedSigning)
+                {
+                    var trustedSigning = mDataProvider.AdvinstProject.DigiSignTrustedSigning;
+                    trustedSigning.TrustedSignerEndPoint = TrustedEndPoint;
+                    trustedSigning.TrustedSignerAccountName = TrustedAccountName;
+                    trustedSigning.TrustedSignerCertName = TrustedCertName;
+                    trustedSigning.TrustedSignerCorrelationID = TrustedCorrelationId;
+                }
             }
 
             digiSign.Description = Description;

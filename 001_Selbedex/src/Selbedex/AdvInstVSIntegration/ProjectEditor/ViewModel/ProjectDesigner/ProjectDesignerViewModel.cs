@@ -225,6 +225,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         protected override void Dispose(bool aDispose)
         {
             base.Dispose(aDispose);
+            mDataProvider.AdvinstStateChanging -= AdvinstStateChanging;
 
             this.DigiSign.Dispose();
             foreach (BuildViewModel build in this.AvailableBuilds)

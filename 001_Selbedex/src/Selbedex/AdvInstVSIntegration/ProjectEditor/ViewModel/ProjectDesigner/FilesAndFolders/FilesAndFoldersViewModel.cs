@@ -336,10 +336,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
             FolderViewModel aCurrentFolder,
             IEnumerable<string> aNewFolders)
         {
-            // A child folder is kept while any current directory path starts with its ProjectPath,
-            // so the ancestors of a still-used directory survive. The check is a plain string
-            // prefix, so the surviving folders are then checked one level deeper.
-            aCurrentFolder.Folders.RemoveAll(f => !aNewFolders.Any(nf => nf.StartsWith(f.ProjectPath)));
+            // A child folder is kept while any current directory path is its ProjectPath or lies
+            // below it, so the ancestors of a still-used directory survive. The surviving folders
+            // are then checked one level deeper.
+            aCurrentFolder.Folders.RemoveAll(f => !aNewFolders.Any(nf => nf == f.ProjectPath || nf.StartsWith(f.ProjectPath + "\\")));
 
             foreach (var subFolder in aCurrentFolder.Folders)
             {

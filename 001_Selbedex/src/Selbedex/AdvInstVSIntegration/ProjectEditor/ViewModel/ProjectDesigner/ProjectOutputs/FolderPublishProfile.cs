@@ -34,7 +34,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal profiles have the same name and folder, so they hash alike.
+            return (Name ?? string.Empty).GetHashCode() ^ (PublishDir ?? string.Empty).GetHashCode();
         }
     }
 }

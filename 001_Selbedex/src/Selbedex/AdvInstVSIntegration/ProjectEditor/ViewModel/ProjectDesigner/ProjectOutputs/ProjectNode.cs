@@ -47,9 +47,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
         {
             if (aBitmap == null)
                 return;
-            // The GDI bitmap handle is passed on and never deleted here.
+            // The image source copies the GDI bitmap, whose handle is deleted then.
             var HICON = aBitmap.GetHbitmap();
             ProjectIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(HICON, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            ExtUtils.IconExtractor.NativeMethods.DeleteObject(HICON);
         }
 
         public List<ProjectOutputGroupNode> OutputGroupNodes

@@ -89,7 +89,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
                 if (CurrentProfile == null || CurrentProfile.Equals(SelectedPublishProfile))
                 {
                     return SelectedPublishProfile == ((PublishProjectOutputGroupNode) aOther).SelectedPublishProfile ||
-                        SelectedPublishProfile.Equals(((PublishProjectOutputGroupNode) aOther).SelectedPublishProfile);
+                        (SelectedPublishProfile != null && SelectedPublishProfile.Equals(((PublishProjectOutputGroupNode) aOther).SelectedPublishProfile));
                 }
             }
             return false;

@@ -231,14 +231,18 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
 
         void SetTargetPlatforms(IAdvinstBuild aBuildObject)
         {
-            // The package reference is replaced on every refresh; the earlier one is not released
-            // here, only the last one is released in ReleaseData.
+            // The package reference is replaced on every refresh; the earlier one is released
+            // here, and the last one in ReleaseData.
+            if (mUwpPackage != null && Marshal.IsComObject(mUwpPackage))
+                Marshal.ReleaseComObject(mUwpPackage);
             mUwpPackage = Project.ProjectObject.GetBuildUwpPackage(aBuildObject);
             if (mUwpPackage == null)
                 return;
 
             // Cleared only after a package is found, so a build without one keeps the previous
-            // list.
+            // list. The old rows release their platform objects first.
+            foreach (TargetPlatformViewModel platform in TargetPlatforms)
+                platform.Dispose();
             TargetPlatforms.Clear();
             // Shared by both rows; it reads the live list so it reflects whichever row was just
             // changed.
