@@ -17,6 +17,7 @@ using Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.FilesAndFolders;
 using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.FilesAndFolders.File;
+using Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.Uwp;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using Xunit;
 
@@ -157,6 +158,11 @@ namespace AdvInstVSIntegration.Tests
                 var saved = ProjectRootElement.Open(Path.ChangeExtension(aip.Url, ".aiproj"), new Microsoft.Build.Evaluation.ProjectCollection());
                 // The page sets the folder for no configuration in particular: the builds' and All take it.
                 Assert.Equal(new[] { "Out", "Out", "Out" }, saved.Properties.Where(p => p.Name == "OutputPath").Select(p => p.Value));
+
+                // Deleting a build is a change of the document.
+                Save(pane);
+                aip.AdvinstProject.DeleteBuild("Store");
+                Assert.True(pane.Modified);
             }
         }
 
@@ -212,6 +218,7 @@ namespace AdvInstVSIntegration.Tests
                 pane.ReloadDocData(0);
 
                 Assert.True(signing.IsFromAzure);
+                Assert.False(signing.IsFromStore);
                 Assert.Equal(new[] { "tenant", "app", "vault", "cert", "7" },
                     new[] { signing.TenantId, signing.AppId, signing.VaultName, signing.CertificateName, signing.CertificateVersion });
 
@@ -235,7 +242,10 @@ namespace AdvInstVSIntegration.Tests
                     "<DIALOGS Name=\"Maintenance\"><DIALOG>MaintenanceTypeDlg</DIALOG></DIALOGS>\n", out aip, "Msi");
                 var designer = Made<ProjectDesignerViewModel>("mDataProvider", aip);
                 Join(designer, aip, "DialogsUpdated");
-                var build = Made<BuildViewModel>("mDataProvider", aip, "Object", aip.AdvinstProject.ProjectObject.Builds.Single());
+                // The build's pages, which it disposes with itself.
+                var build = Made<BuildViewModel>("mDataProvider", aip, "Object", aip.AdvinstProject.ProjectObject.Builds.Single(),
+                    "Uwp", Made<UwpViewModel>("mDataProvider", aip, "mTargetPlatforms", new List<TargetPlatformViewModel>()),
+                    "InstallParameters", Made<AIPBuildInstallPars>("mDataProvider", aip), "FilesAndFolders", Made<FilesAndFoldersViewModel>("mDataProvider", aip));
                 Join(build, aip, "LaunchConditionsUpdated");
                 pane.LoadDocData(aip.Url);
 
@@ -243,6 +253,12 @@ namespace AdvInstVSIntegration.Tests
                     designer.Dialogs.Select(d => d.Name + ": " + string.Join(" ", d.Dialogs)));
                 Assert.Equal(new[] { "Windows 10" }, build.OSLaunchConditions);
                 Assert.Equal(new[] { ".NET Framework 4.8" }, build.SoftLaunchConditions);
+
+                // A disposed build's page hears no more of the project.
+                build.Dispose();
+                File.WriteAllText(aip.Url, File.ReadAllText(aip.Url).Replace("Windows 10", "Windows 11"));
+                pane.LoadDocData(aip.Url);
+                Assert.Equal(new[] { "Windows 10" }, build.OSLaunchConditions);
             }
         }
     }

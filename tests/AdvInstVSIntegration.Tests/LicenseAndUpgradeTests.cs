@@ -34,6 +34,12 @@ namespace AdvInstVSIntegration.Tests
             Assert.Contains(root.Targets.First().Tasks, t => t.Name == "Error");
             Assert.Equal(new[] { "$(AdvancedInstallerMSBuildTargets)\\AdvInstExtTasks.Targets",
                 "$(MSBuildExtensionsPath32)\\Selbedex\\" + AdvInstConsts.ProjectName + "\\AdvInstExtTasks.Targets" }, root.Imports.Select(i => i.Project));
+
+            // Imports that need no upgrade: the targets are saved all the same.
+            var upToDate = Path.Combine(dir, "UpToDate.aiproj");
+            File.WriteAllText(upToDate, File.ReadAllText(file).Replace("<Target Name=\"Build\">", "<Target Name=\"Old\">"));
+            new AdvInstProjectUpgrade(upToDate, null).UpgradeProject();
+            Assert.Contains(ProjectRootElement.Open(upToDate, new Microsoft.Build.Evaluation.ProjectCollection()).Targets, t => t.Name == "Build");
         }
     }
 }

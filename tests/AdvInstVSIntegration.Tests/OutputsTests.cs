@@ -55,6 +55,10 @@ namespace AdvInstVSIntegration.Tests
             Assert.Equal(new[] { "TargetPath", "PrimaryOutput", "References", "ContentOutput" }, project.OutputGroups.Select(g => g.Name));
             Assert.Equal(new[] { "/app/bin/Lib.dll" }, project.OutputGroups.Single(g => g.Name == "References").OutputFiles);
             Assert.All(project.OutputGroups, g => Assert.False(((IVsOutputGroup2)g).CreateShortcut));
+
+            // A web site's web.config is its primary output: a site without one has none.
+            var site = Assert.Single(manager.GetAdvinstProjectsOutputs(new[] { Item("/site/index.html", "WebsiteOutput") }));
+            Assert.Equal(new[] { "WebsiteOutput" }, site.OutputGroups.Select(g => g.Name));
         }
     }
 }

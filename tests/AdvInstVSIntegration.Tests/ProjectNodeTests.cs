@@ -50,7 +50,10 @@ namespace AdvInstVSIntegration.Tests
         public void ProjectLoadsConfigurationsAipNodeAndReference()
         {
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            var node = Load(WriteProject(dir));
+            var file = WriteProject(dir);
+            // A group for a platform only names no configuration.
+            File.WriteAllText(file, File.ReadAllText(file).Replace("  <ItemGroup><Compile", "  <PropertyGroup Condition=\"'$(Platform)'=='x86'\" />\n  <ItemGroup><Compile"));
+            var node = Load(file);
 
             IVsCfgProvider provider;
             node.GetCfgProvider(out provider);

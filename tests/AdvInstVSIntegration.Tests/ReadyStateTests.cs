@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using AdvInstHost;
 using Microsoft.Build.Construction;
+using Microsoft.VisualStudio;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
 using Selbedex.AdvInstVSIntegration.VsIntegration;
 using Xunit;
@@ -73,6 +74,10 @@ namespace AdvInstVSIntegration.Tests
                 Assert.Equal(AIPathFromRegistry.AdvinstState.NotInstalled, node.AdvinstCurrentState);
                 Assert.Null(node.AdvInstFileNodes.Single().AdvinstProject);
                 Assert.Null(ComServerLauncher.Instance.CurrentServer);
+
+                // Opening the .aip without its project object is left to Visual Studio's own editor.
+                var guid = VSConstants.GUID_VSStandardCommandSet97;
+                Assert.NotEqual(VSConstants.S_OK, node.ExecCommand(node.AdvInstFileNodes.Single().ID, ref guid, (uint)VSConstants.VSStd97CmdID.Open, 0, IntPtr.Zero, IntPtr.Zero));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Win32;
 using Selbedex.AdvInstVSIntegration.ExtUtils;
 using AdvInstHost;
 using Xunit;
@@ -22,6 +23,11 @@ namespace AdvInstVSIntegration.Tests
                     Assert.Equal(AIPathFromRegistry.AdvinstState.Ready, AIPathFromRegistry.GetAdvinstState());
                     File.WriteAllText(settings, "[Settings]\nLicense Registration Mode = 2\n");
                     Assert.Equal(AIPathFromRegistry.AdvinstState.FloatingLicense, AIPathFromRegistry.GetAdvinstState());
+
+                    // The newest version registered without a folder has no tool to run.
+                    using (var versions = Registry.LocalMachine.OpenSubKey(AdvInstConsts.AiPathRegistryVersionsPaths, true))
+                        versions.SetValue(AdvInstConsts.VersionNumber, "");
+                    Assert.Equal(AIPathFromRegistry.AdvinstState.NotInstalled, AIPathFromRegistry.GetAdvinstState());
                 }
             }
             finally
