@@ -26,7 +26,11 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         {
             get
             {
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(mThemedImage.GetHbitmap(System.Drawing.Color.Transparent), IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
+                // The image source copies the GDI bitmap, whose handle is deleted then.
+                IntPtr hBitmap = mThemedImage.GetHbitmap(System.Drawing.Color.Transparent);
+                var source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new Int32Rect(0, 0, mThemedImage.Width, mThemedImage.Height), null);
+                Selbedex.AdvInstVSIntegration.ExtUtils.IconExtractor.NativeMethods.DeleteObject(hBitmap);
+                return source;
             }
         }
 
