@@ -97,7 +97,7 @@ namespace AdvInstHost
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "AdvInstVSIntegration.sln")))
                 root = Path.GetDirectoryName(root);
-            var template = Path.Combine(root, "001_Selbedex", "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject", aTemplate);
+            var template = Path.Combine(root, "src", "Selbedex", "AdvInstVSIntegration", "Templates", "Projects", "AIBaseProject", aTemplate);
             var scratch = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(scratch, aName + ".aiproj"), File.ReadAllText(template)
                 .Replace("$safeprojectname$", aName).Replace("$guid1$", Guid.NewGuid().ToString("B")).Replace("$importpath$", aImportPath));
