@@ -168,14 +168,12 @@ namespace Selbedex.AdvInstVSIntegration
         {
             if (this.UwpPackage == null)
             {
-                string message = "Debug is supported only for UWP builds.";
-                UiNotificationHelper.ShowInfo(ProjectMgr.Site, message, null);
+                UiNotificationHelper.ShowInfo(ProjectMgr.Site, "Debug is supported only for UWP builds.", null);
                 return false;
             }
             if (string.IsNullOrEmpty(GetConfigurationProperty("DebugAppId", false)))
             {
-                string message = "No application was specified for Debug. You can select it from Project Properties -> Debug";
-                UiNotificationHelper.ShowInfo(ProjectMgr.Site, message, null);
+                UiNotificationHelper.ShowInfo(ProjectMgr.Site, "No application was specified for Debug. You can select it from Project Properties -> Debug", null);
                 return false;
             }
             return true;
