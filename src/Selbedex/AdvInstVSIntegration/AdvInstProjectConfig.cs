@@ -112,7 +112,7 @@ namespace Selbedex.AdvInstVSIntegration
         {
             Dispose(true);
         }
-        protected virtual void Dispose(bool asd)
+        protected virtual void Dispose(bool aDispose)
         {
             if (mDebuggerEvents != null)
             {
