@@ -204,12 +204,12 @@ namespace Selbedex.AdvInstVSIntegration
                 return;
 
             // Paths are compared with IsSamePath instead of plain string equality.
-            var advinstProject = AdvInstAutomationUtil.GetAllProjects(ProjectMgr.Site).Find(
+            var referencedProject = AdvInstAutomationUtil.GetAllProjects(ProjectMgr.Site).Find(
                 x => NativeMethods.IsSamePath(x.FullName, this.Url));
 
-            if (advinstProject != null)
+            if (referencedProject != null)
             {
-                this.ReferencedProjectObject = advinstProject;
+                this.ReferencedProjectObject = referencedProject;
             }
         }
     
