@@ -140,9 +140,7 @@ namespace Selbedex.AdvInstVSIntegration
             {
                 Trace.TraceInformation(string.Format("{0}: RemoveOutputToImport. Output: {1}", ToString(), aOutput));
 
-                var items = outputs.Split(';');
-
-                var outputList = new List<string>(items);
+                var outputList = new List<string>(outputs.Split(';'));
                 // Only one entry is removed; if no entry is the output, FirstOrDefault yields null
                 // and Remove changes nothing.
                 outputList.Remove(outputList.FirstOrDefault(t => t == aOutput || t.StartsWith(aOutput + "#")));
@@ -169,8 +167,7 @@ namespace Selbedex.AdvInstVSIntegration
         public List<string> GetOutputs()
         {
             var outputs = ItemNode.GetMetadata(OutputsToImportMetadata);
-            var items = outputs.Split(';');
-            return new List<string>(items);
+            return new List<string>(outputs.Split(';'));
         }
 
         /// <summary>
@@ -186,8 +183,7 @@ namespace Selbedex.AdvInstVSIntegration
             set
             {
                 // True is stored as null, so the default state leaves no value in the metadata.
-                string stringValue = value ? null : bool.FalseString;
-                ItemNode.SetMetadata("CreateShortcut", stringValue);
+                ItemNode.SetMetadata("CreateShortcut", value ? null : bool.FalseString);
             }
         }
 
