@@ -203,12 +203,12 @@ namespace Selbedex.AdvInstVSIntegration
 
         private void InitChangeFileEventsListener()
         {
-            var hr = GetService(typeof(IVsFileChangeEx)) as IVsFileChangeEx;
-            if (hr != null)
+            var fileChangeService = GetService(typeof(IVsFileChangeEx)) as IVsFileChangeEx;
+            if (fileChangeService != null)
             {
                 // Only timestamp changes are watched, so a rewrite of the file on disk triggers
                 // FilesChanged. The cookie is kept, so Dispose removes this advise.
-                hr.AdviseFileChange(Url, (uint)_VSFILECHANGEFLAGS.VSFILECHG_Time, this, out mFileChangeCookie);
+                fileChangeService.AdviseFileChange(Url, (uint)_VSFILECHANGEFLAGS.VSFILECHG_Time, this, out mFileChangeCookie);
             }
         }
 
