@@ -229,14 +229,12 @@ namespace Selbedex.AdvInstVSIntegration
 
         private void PostExecuteImport(List<string> aOutputList)
         {
-            var outputMessage = String.Format(IMPORTAIPOUTPUTMSGFORMATED, Url);
-            WriteToOutput(outputMessage);
+            WriteToOutput(String.Format(IMPORTAIPOUTPUTMSGFORMATED, Url));
         }
 
         private void PostExecuteClear()
         {
-            var outputMessage = String.Format(REQUESTCREATEAIPFORMATED, Url);
-            WriteToOutput(outputMessage);
+            WriteToOutput(String.Format(REQUESTCREATEAIPFORMATED, Url));
         }
 
         private void WriteToOutput(String message)
