@@ -363,12 +363,6 @@ namespace Selbedex.AdvInstVSIntegration
                         result |= QueryStatusResult.SUPPORTED | QueryStatusResult.ENABLED;
                         return VSConstants.S_OK;
                     case VSConstants.VSStd97CmdID.OpenWith:
-                        String extension = Path.GetExtension(FileName);
-                        if (extension != null)
-                        {
-                            extension = extension.ToLower();
-                        }
-
                         // Open With is hidden for .aip files because they open only in the
                         // external editor.
                         if (IsAipFile)
