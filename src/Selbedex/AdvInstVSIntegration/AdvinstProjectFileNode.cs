@@ -136,7 +136,7 @@ namespace Selbedex.AdvInstVSIntegration
                 {
                     // For WiX the importer hands over several files joined with '#', which are
                     // split into separate paths here.
-                    AdvinstProject.ImportWix(importer.GetCurrentFile().Split('#').ToArray());
+                    AdvinstProject.ImportWix(importer.GetCurrentFile().Split('#'));
                 }
                 else
                 {
@@ -791,7 +791,7 @@ namespace Selbedex.AdvInstVSIntegration
             uint[] cfgCount = new uint[1];
             cfgProvider.GetCfgs(0, null, cfgCount, null);
 
-            IVsCfg[] cfgArray = new IVsCfg[(int)cfgCount[0]];
+            IVsCfg[] cfgArray = new IVsCfg[cfgCount[0]];
             cfgProvider.GetCfgs(0, cfgArray, null, null);
 
             foreach (IVsCfg vsCfg in cfgArray)
@@ -827,7 +827,7 @@ namespace Selbedex.AdvInstVSIntegration
             uint[] cfgCount = new uint[1];
             cfgProvider.GetCfgs(0, null, cfgCount, null);
 
-            IVsCfg[] cfgArray = new IVsCfg[(int)cfgCount[0]];
+            IVsCfg[] cfgArray = new IVsCfg[cfgCount[0]];
             cfgProvider.GetCfgs(0, cfgArray, null, null);
 
             foreach (IVsCfg vsCfg in cfgArray)
