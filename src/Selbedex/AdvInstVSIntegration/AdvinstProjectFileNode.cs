@@ -1007,9 +1007,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// </summary>
         private void OnSolutionCfgChanged(string aGuid, Int32 aID, object aCustomIn, object aCustomOut)
         {
-            //Get configuration change command ID manually because there are magic numbers and it's awkward to get it from VSConstants.
-            const int ConfigurationCmdId = 684;
-            if (aID == ConfigurationCmdId && aCustomIn != null && (aCustomIn.ToString() != mCurrentConfiguration))
+            if (aID == (int)VSConstants.VSStd97CmdID.SolutionCfg && aCustomIn != null && (aCustomIn.ToString() != mCurrentConfiguration))
             {
                 mCurrentConfiguration = aCustomIn.ToString();
                 AdvinstProject.UpdateProjectOutputs();
@@ -1021,9 +1019,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// </summary>
         private void OnSolutionPlatformChanged(string aGuid, Int32 aID, object aCustomIn, object aCustomOut)
         {
-            //Get platform change command ID manually because there are magic numbers and it's awkward to get it from VSConstants.
-            const int PlatformCmdId = 1990;
-            if(aID == PlatformCmdId && aCustomIn != null && (aCustomIn.ToString() != mCurrentPlatform))
+            if(aID == (int)VSConstants.VSStd2KCmdID.SolutionPlatform && aCustomIn != null && (aCustomIn.ToString() != mCurrentPlatform))
             {
                 mCurrentPlatform = aCustomIn.ToString();
                 AdvinstProject.UpdateProjectOutputs();
