@@ -145,11 +145,11 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 
 		public bool IsBuild(string aName)
 		{
-			var projectNodes = AdvInstFileNodes;
-			if (!projectNodes.Any())
+			var fileNodes = AdvInstFileNodes;
+			if (!fileNodes.Any())
 				return false;
 
-			return projectNodes.ElementAt(0).AdvinstProject.ProjectObject.Builds.Any(b => b.Name == aName);
+			return fileNodes.ElementAt(0).AdvinstProject.ProjectObject.Builds.Any(b => b.Name == aName);
 		}
 
 		public string ProjectFilePath
@@ -312,10 +312,10 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 		public void OnProjectSynchronized(object sender, VsProjectEventArgs e)
 		{
 			var container = GetReferenceContainer() as AdvinstReferenceContainerNode;
-			var advinstProject = AdvInstAutomationUtil.FindProjectById(ProjectNode.ServiceProvider, e.VsProject.Id);
+			var dteProject = AdvInstAutomationUtil.FindProjectById(ProjectNode.ServiceProvider, e.VsProject.Id);
 			// Assumes the reference container is the custom type created in
 			// CreateReferenceContainerNode; any other type gives a null here.
-			var node = container.AddAdvinstReference(advinstProject);
+			var node = container.AddAdvinstReference(dteProject);
 			foreach (Advinst.Interop.IVsOutputGroup outputGrp in e.VsProject.OutputGroups)
 			{
 				node.AddOutputToImport(outputGrp.Name);
