@@ -352,10 +352,10 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 			if (this.BuildProject == null)
 				return;
 
-			uint[] cfg;
-			cfg = new uint[1];
-			this.ConfigProvider.GetCfgs(0, null, cfg, null);
-			IVsCfg[] cfgs = new IVsCfg[cfg[0]];
+			uint[] cfgCount;
+			cfgCount = new uint[1];
+			this.ConfigProvider.GetCfgs(0, null, cfgCount, null);
+			IVsCfg[] cfgs = new IVsCfg[cfgCount[0]];
 
 			this.ConfigProvider.GetCfgs(0, cfgs, null, null);
 			foreach (IVsCfg cfgValue in cfgs)
