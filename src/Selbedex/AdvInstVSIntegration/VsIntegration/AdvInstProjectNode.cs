@@ -674,8 +674,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 						// blocked once it exists.
 						if (this.AdvInstFileNodes.Any())
 						{
-							var info = AppResources.MsgAdvinstAipExists;
-							UiNotificationHelper.ShowInfo(ProjectNode.ServiceProvider, info);
+							UiNotificationHelper.ShowInfo(ProjectNode.ServiceProvider, AppResources.MsgAdvinstAipExists);
 							return VSConstants.S_OK;
 						}
 						break;
