@@ -845,8 +845,8 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 				ErrorHandler.ThrowOnFailure(UnsafeNativeMethods.OleGetClipboard(out clipboardObject));
 				if (clipboardObject == null) return false;
                                                            // now check if it is what we expect
-                var etc = Microsoft.VisualStudio.Project.DragDropHelper.CreateFormatEtc(kCfHDrop);
-				int hr = clipboardObject.QueryGetData(new FORMATETC[] { etc });
+                var formatEtc = Microsoft.VisualStudio.Project.DragDropHelper.CreateFormatEtc(kCfHDrop);
+				int hr = clipboardObject.QueryGetData(new FORMATETC[] { formatEtc });
 				// S_OK means the clipboard holds data in the format we asked for
 				if (hr == VSConstants.S_OK)
 				{
