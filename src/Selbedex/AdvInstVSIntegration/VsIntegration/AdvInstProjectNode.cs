@@ -759,7 +759,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 			MProjecNodeImageOffset = ImageHandler.ImageList.Images.Count;
             var uiShell = Site.GetService(typeof(SVsUIShell)) as IVsUIShell5;
             var colorCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
-            var backgroundColor = uiShell.GetThemedColor(ref colorCategory, "ToolWindowBackground", 0);
+            var backgroundColor = uiShell.GetThemedColor(ref colorCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);
             var imageList = new ImageList();
             
 
