@@ -81,10 +81,10 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         {
             using (RegistryKey versions = Registry.LocalMachine.OpenSubKey(AdvInstConsts.AiPathRegistryVersionsPaths))
             {
-                List<Version> rootPaths = new List<Version>();
+                List<Version> availableVersions = new List<Version>();
                 if (versions == null)
                 {
-                    return rootPaths;
+                    return availableVersions;
                 }
 
                 foreach (string version in versions.GetValueNames())
@@ -92,11 +92,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                     Version fullVersion = GetFullyDefinedVersion(version);
                     if (fullVersion != null)
                     {
-                        rootPaths.Add(fullVersion);
+                        availableVersions.Add(fullVersion);
                     }
                 }
 
-                return rootPaths;
+                return availableVersions;
             }
         }
 
@@ -119,10 +119,10 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         }
         public static string GetLatestVerComPath()
         {
-            string advinst = GetUserSpecifiedComPath();
-            if (!string.IsNullOrEmpty(advinst))
+            string comPath = GetUserSpecifiedComPath();
+            if (!string.IsNullOrEmpty(comPath))
             {
-                return advinst;
+                return comPath;
             }
 
             string latestVerRoot = GetLatestVerRootPath();
@@ -301,10 +301,10 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                         Version fullVersion = GetFullyDefinedVersion(ver);
                         if (aVersion.Equals(fullVersion))
                         {
-                            object tmprootPath = versions.GetValue(ver);
-                            if (tmprootPath != null)
+                            object rootPathValue = versions.GetValue(ver);
+                            if (rootPathValue != null)
                             {
-                                rootPath = tmprootPath.ToString();
+                                rootPath = rootPathValue.ToString();
                                 break;
                             }
                         }
