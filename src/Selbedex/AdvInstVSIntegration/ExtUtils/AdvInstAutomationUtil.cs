@@ -65,11 +65,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             aProject = null;
             if (pHierarchy == null) return VSConstants.E_INVALIDARG;
 
-            object obj;
-            int hr = pHierarchy.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ExtObject, out obj);
+            object extObject;
+            int hr = pHierarchy.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ExtObject, out extObject);
             if (hr != VSConstants.S_OK) return hr;
 
-            aProject = obj as EnvDTE.Project;
+            aProject = extObject as EnvDTE.Project;
             return VSConstants.S_OK;
         }
 
@@ -177,8 +177,8 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
 
         public static UIHierarchyItem FindSolutionExplorerProject(IServiceProvider aServiceProvider, Project aProject)
         {
-            var DTE = aServiceProvider.GetService(typeof(DTE)) as DTE;
-            DTE2 dteObject = DTE as DTE2;
+            var dte = aServiceProvider.GetService(typeof(DTE)) as DTE;
+            DTE2 dteObject = dte as DTE2;
             // Item(1) is the top node of Solution Explorer; the collection index is 1-based.
             UIHierarchyItem inSolutionExplorer = dteObject.ToolWindows.SolutionExplorer.UIHierarchyItems.Item(1);
 
@@ -264,11 +264,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
 
         public static Guid GetProjectKind(IVsHierarchy aProjHierarchy)
         {
-            EnvDTE.Project EnvProj = null;
+            EnvDTE.Project project = null;
             // Throws on any failing HRESULT; a null hierarchy turns into an invalid-argument
             // exception.
-            Microsoft.VisualStudio.ErrorHandler.ThrowOnFailure(GetProjectFromIVsHierarchy(aProjHierarchy, out EnvProj));
-            return new Guid(EnvProj.Kind);
+            Microsoft.VisualStudio.ErrorHandler.ThrowOnFailure(GetProjectFromIVsHierarchy(aProjHierarchy, out project));
+            return new Guid(project.Kind);
         }
 
         #endregion Projects find utils
@@ -419,13 +419,12 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                 if (proj == null)
                     continue;
 
-                var project = proj as EnvDTE.Project;
-                if (IsProjectUnmodeled(project))
+                if (IsProjectUnmodeled(proj))
                     continue;
 
                 if (proj.Kind == ProjectKinds.vsProjectKindSolutionFolder)
                 {
-                    projects.AddRange(GetSolutionFolderProjects(project, aServiceProvider));
+                    projects.AddRange(GetSolutionFolderProjects(proj, aServiceProvider));
                 }
                 else
                     projects.Add(proj);
