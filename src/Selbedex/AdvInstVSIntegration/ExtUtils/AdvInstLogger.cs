@@ -132,9 +132,9 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             {
                 if (mService != null)
                 {
-                    using (var leSP = new ServiceProvider(mService))
+                    using (var serviceProvider = new ServiceProvider(mService))
                     {
-                        actLog = (IVsActivityLog)leSP.GetService(typeof(SVsActivityLog));
+                        actLog = (IVsActivityLog)serviceProvider.GetService(typeof(SVsActivityLog));
                     }
                 }
             }
