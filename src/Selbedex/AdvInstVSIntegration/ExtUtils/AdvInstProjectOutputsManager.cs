@@ -123,11 +123,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         }
         public static bool CanImportProjectKind(Guid aProjectType)
         {
-            List<Guid> fileExtensions = new List<Guid>
+            List<Guid> installerProjectKinds = new List<Guid>
             {
                 kVdprojProjectType, kIsprojProjectType, kWixprojProjectType
             };
-            return fileExtensions.Contains(aProjectType);
+            return installerProjectKinds.Contains(aProjectType);
         }
         #endregion
 
@@ -214,8 +214,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
 
         public IEnumerable<IVsProject> GetSolutionProjectsOutputs()
         {
-            var projects = GetSolutionProjectsInfo();
-            return GetProjectsOutputs(projects);
+            return GetProjectsOutputs(GetSolutionProjectsInfo());
         }
 
         public IEnumerable<IVsProject> GetDteProjectsOutputs(IEnumerable<Project> aProjects)
@@ -458,11 +457,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         BuildProjectInfo GetProjectInfo(Project aProject, IEnumerable<string> aOutputs)
         {
             Guid prjId = AdvInstAutomationUtil.GetProjectGuid(ServiceProvider, aProject);
-            var prj = ReferencedProjects.FirstOrDefault(r => r.ReferencedProjectGuid == prjId);
+            var refNode = ReferencedProjects.FirstOrDefault(r => r.ReferencedProjectGuid == prjId);
             
             // Projects that are not referenced by the installer project default to creating
             // shortcuts.
-            bool createShortcut = prj != null ? prj.CreateShortcut : true;
+            bool createShortcut = refNode != null ? refNode.CreateShortcut : true;
             return new BuildProjectInfo(aProject.FullName, prjId, aProject.Name, createShortcut, aOutputs);
         }
         BuildProjectInfo GetProjectInfo(Project aProject)
