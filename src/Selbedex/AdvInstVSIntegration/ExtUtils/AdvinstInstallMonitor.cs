@@ -112,20 +112,20 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                 {
                     using (RegistryKey subkey = key.OpenSubKey(subkey_name))
                     {
-                        object aDispNm = subkey.GetValue("DisplayName");
-                        if (aDispNm == null)
+                        object displayNameValue = subkey.GetValue("DisplayName");
+                        if (displayNameValue == null)
                             continue;
 
-                        string displayName = aDispNm.ToString();
+                        string displayName = displayNameValue.ToString();
                         // determine if is an Advanced Installer or not
                         if (displayName.Contains("Advanced Installer"))
                         {
-                            object vsObj = subkey.GetValue("DisplayVersion");
+                            object displayVersionValue = subkey.GetValue("DisplayVersion");
 
                             var adData = new AdvinstUninstallRegData
                             {
                                 Name = displayName,
-                                Version = vsObj != null ? new Version(vsObj.ToString()) : null //no DisplayVersion value, data is not relevant
+                                Version = displayVersionValue != null ? new Version(displayVersionValue.ToString()) : null //no DisplayVersion value, data is not relevant
                             };
 
                             advinstUninstallKeys.Add(adData);
