@@ -64,11 +64,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                     argument += string.Format(AIOPENVIEWARGFORMATED, aViewName);
                 }
 
-                System.Diagnostics.ProcessStartInfo procCust = new System.Diagnostics.ProcessStartInfo(advInstExe, argument)
+                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(advInstExe, argument)
                 {
                     UseShellExecute = false
                 };
-                System.Diagnostics.Process.Start(procCust);
+                System.Diagnostics.Process.Start(startInfo);
             }
         }
     }
