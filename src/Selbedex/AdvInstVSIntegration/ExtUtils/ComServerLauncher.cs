@@ -100,10 +100,10 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             var availableAdvInstVersions = AIPathFromRegistry.GetAvailableVersions();
             // Max throws on an empty sequence, so with no installed versions this fails before any
             // version check.
-            var maxAvailableMstVersion = availableAdvInstVersions.Max();
+            var maxAvailableVersion = availableAdvInstVersions.Max();
 
             var aipVersion = AIPathFromRegistry.GetAdvinstVerFromAip(aAipFilePath);
-            if (aipVersion > maxAvailableMstVersion)
+            if (aipVersion > maxAvailableVersion)
             {
                 throw new Exception($"Unable to find Advanced Installer version {aipVersion} or higher");
             }
@@ -124,7 +124,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             // Falls back to the newest installed version when the project's version predates COM
             // support or is not installed; running servers must match this version to survive.
             var compareServerVersion = aipVersion < AdvInstConsts.ComSupportedVersion || !availableAdvInstVersions.Contains(aipVersion)
-                    ? maxAvailableMstVersion
+                    ? maxAvailableVersion
                     : aipVersion;
 
             var runningServers = GetRunningServers();
@@ -266,9 +266,9 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                 throw new Exception($"Unable to find registration entry point in Advanced Installer proxy library");
 
             var registerDelegate = (LocalRegisterProxyStub) Marshal.GetDelegateForFunctionPointer(entryPoint, typeof(LocalRegisterProxyStub));
-            int retVal = 0;
+            int token = 0;
             // The registration result and token are ignored.
-            registerDelegate(out retVal);
+            registerDelegate(out token);
         }
 
         /// <summary>
