@@ -17,7 +17,7 @@ namespace Selbedex.AdvInstVSIntegration.VsPackage.Utils
         /// <summary>
         /// Build type of UWP (appx) builds.
         /// </summary>
-        const int AppxBuildType = 7;
+        const int AppxBuildType = AdvInstConsts.UWPBUILDTYPE;
 
         /// <summary>
         /// Fired when project files collection is updated.
