@@ -25,23 +25,23 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 
         private void OnConvertToAiProj(object sender, EventArgs e)
         {
-            bool ret = true;
+            bool retry = true;
 
             // Each Retry checks the install state again. Cancel or closing the dialog leaves
             // DialogResult false or null, which GetValueOrDefault turns into false and ends the
             // loop.
             while(AIPathFromRegistry.GetAdvinstState() == AIPathFromRegistry.AdvinstState.NotInstalled
-                  && ret == true)
+                  && retry == true)
             {
                 AdvInstDownloadPromptDlg messageDialog = new AdvInstDownloadPromptDlg(mServiceProvider, "Advanced Installer is missing", false);
                 IntPtr hwndOwner = AdvInstAutomationUtil.GetParentHWnd(mServiceProvider);
                 WindowHelper.ShowModal(messageDialog, hwndOwner);
-                ret = messageDialog.DialogResult.GetValueOrDefault();
+                retry = messageDialog.DialogResult.GetValueOrDefault();
                 messageDialog.Dispose();
             }
 
             // Reached with false only when the user gave up while the tool was still missing.
-            if(ret == false)
+            if(retry == false)
             {
                 return;
             }
