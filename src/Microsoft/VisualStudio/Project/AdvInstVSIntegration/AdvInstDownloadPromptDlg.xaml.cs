@@ -74,13 +74,12 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         /// </summary>
         private void ThemeResources()
         {
-            Stream myStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Selbedex.AdvInstVSIntegration.Resources.Images.advinst_logo.png");
-            mThemedImage = new Bitmap(myStream);
+            Stream logoStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Selbedex.AdvInstVSIntegration.Resources.Images.advinst_logo.png");
+            mThemedImage = new Bitmap(logoStream);
             
             var shell = mServiceProvider.GetService(typeof(SVsUIShell)) as IVsUIShell5;
-            IVsUIShell5 platformUIShell = shell;
             Guid colorCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
-            uint themeToolWindowBackground = platformUIShell.GetThemedColor(ref colorCategory, "ToolWindowBackground", 0);
+            uint themeToolWindowBackground = shell.GetThemedColor(ref colorCategory, "ToolWindowBackground", 0);
 
             mThemedImage = VsThemeUtil.GetInvertedBitmap(shell, mThemedImage, System.Drawing.Color.Black, themeToolWindowBackground);                        
         }
