@@ -305,7 +305,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 out projectPath));
 
             // convert from ism to isl
-            string aiProjectPath = Path.ChangeExtension(projectPath, "isl");
+            string islProjectPath = Path.ChangeExtension(projectPath, "isl");
 
             object projectNameObject = null;
             ErrorHandler.ThrowOnFailure(aProjHierarchy.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_Name, out projectNameObject));
@@ -315,7 +315,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             // Guid.Empty means the new project records no link to its source, so this conversion
             // is never detected as already imported.
             ErrorHandler.ThrowOnFailure(mAdvinstImporter.ImportProjectFile(
-                aiProjectPath, projectName, Guid.Empty, true, string.Empty, string.Empty, false));
+                islProjectPath, projectName, Guid.Empty, true, string.Empty, string.Empty, false));
             
             // after the conversion is done, we have to close the project and delete it from the solution 
             ErrorHandler.ThrowOnFailure(mSolution.CloseSolutionElement(
