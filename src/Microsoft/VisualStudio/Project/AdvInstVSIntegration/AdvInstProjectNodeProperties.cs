@@ -49,20 +49,20 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 			if (this.Node != null && this.Node is ProjectNode)
 			{
 				IVsHierarchy hierarchy = this.GetOuterHier(this.Node.ProjectMgr);
-				object prjTypeGuids = null;
+				object pageClsids = null;
 
-				// These two codes are accepted, which leaves prjTypeGuids null, so it parses to no
+				// These two codes are accepted, which leaves pageClsids null, so it parses to no
 				// GUIDs and the result is the empty page list.
 				ErrorHandler.ThrowOnFailure(hierarchy.GetProperty(
 					(uint) VSConstants.VSITEMID.Root,
 					(int) __VSHPROPID2.VSHPROPID_PropertyPagesCLSIDList,
-					out prjTypeGuids),
+					out pageClsids),
 					new int[]{
 					VSConstants.DISP_E_MEMBERNOTFOUND,
 					VSConstants.E_NOTIMPL}
 					);
 
-				Guid[] guids = Utilities.GuidsArrayFromSemicolonDelimitedStringOfGuids((string)prjTypeGuids);
+				Guid[] guids = Utilities.GuidsArrayFromSemicolonDelimitedStringOfGuids((string)pageClsids);
 				if (guids == null || guids.Length == 0)
 				{
 					pages[0] = new CAUUID();
