@@ -112,12 +112,12 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             }
 
             // enumerate all projects and analyze them one by one
-            IVsHierarchy[] hierCount = new IVsHierarchy[1];
+            IVsHierarchy[] hierarchies = new IVsHierarchy[1];
             uint fetched = 0;
-            while (enumHierarchies.Next(1, hierCount, out fetched) == VSConstants.S_OK && fetched == 1)
+            while (enumHierarchies.Next(1, hierarchies, out fetched) == VSConstants.S_OK && fetched == 1)
             {
                 string canonicalName;
-                hr = hierCount[0].GetCanonicalName(
+                hr = hierarchies[0].GetCanonicalName(
                     (uint)VSConstants.VSITEMID.Root,
                     out canonicalName);
                 if (hr != VSConstants.S_OK)
@@ -131,9 +131,9 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 }
 
 				//check if the project interests us
-				if (IsProjectAlreadyImported(hierCount[0]) != true)
+				if (IsProjectAlreadyImported(hierarchies[0]) != true)
 				{
-					aProjectList.Add(hierCount[0]);
+					aProjectList.Add(hierarchies[0]);
 				}
             }
 
@@ -256,11 +256,11 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
 			Guid projectGuid;
 			ErrorHandler.ThrowOnFailure(mSolution.GetGuidOfProject(aProject, out projectGuid));
 
-			IVsHierarchy[] hierCount = new IVsHierarchy[1];
+			IVsHierarchy[] hierarchies = new IVsHierarchy[1];
 			uint fetched = 0;
-			while (enumHierarchies.Next(1, hierCount, out fetched) == VSConstants.S_OK && fetched == 1)
+			while (enumHierarchies.Next(1, hierarchies, out fetched) == VSConstants.S_OK && fetched == 1)
 			{
-				IVsBuildPropertyStorage propertyStorage = hierCount[0] as IVsBuildPropertyStorage;
+				IVsBuildPropertyStorage propertyStorage = hierarchies[0] as IVsBuildPropertyStorage;
 				if (propertyStorage == null)
 				{
 					continue;
