@@ -48,7 +48,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                 return VSConstants.S_OK;
             }
 
-            // PromptToImport returns 1 when cancelled, or E_INVALIDARG without a shell; both end
+            // PromptToImport returns S_FALSE when cancelled, or E_INVALIDARG without a shell; both end
             // the import quietly.
             if (PromptToImport(ref vdprojList) != VSConstants.S_OK)
             {
@@ -226,7 +226,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             // a cancel.
             if (dlg.DialogResult.Value == false)
             {
-                return 1;
+                return VSConstants.S_FALSE;
             }
 
             return VSConstants.S_OK;
