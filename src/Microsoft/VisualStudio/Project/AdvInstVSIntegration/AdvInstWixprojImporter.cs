@@ -28,7 +28,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             object projectNameObject = null;
             ErrorHandler.ThrowOnFailure(aProjHierarchy.GetProperty((uint)VSConstants.VSITEMID.Root, (int)__VSHPROPID.VSHPROPID_Name, out projectNameObject));
 
-            List<string> wxsFile = new List<string>();
+            List<string> wxsFiles = new List<string>();
             EnvDTE.Project project = null;
             // Only top-level project items are collected; files inside folders are not included.
             ErrorHandler.ThrowOnFailure(Selbedex.AdvInstVSIntegration.ExtUtils.AdvInstAutomationUtil.GetProjectFromIVsHierarchy(aProjHierarchy, out project));
@@ -39,13 +39,13 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
                     // FileNames is indexed from 1 to FileCount for each item.
                     for (short i = 1; i <= item.FileCount; i++)
                     {
-                        wxsFile.Add(item.FileNames[i]);
+                        wxsFiles.Add(item.FileNames[i]);
                     }
                 }
             }
 
             // A project with no physical files at all is rejected before anything is created.
-            if (!wxsFile.Any())
+            if (!wxsFiles.Any())
             {
                 throw new System.Exception("Project doesn't contain any supported wix file");
             }
@@ -53,7 +53,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             // All file paths are joined with "#" into one argument, for example "a.wxs#b.wxs", and
             // passing true sets the importer's WiX flag.
             ErrorHandler.ThrowOnFailure(mAdvinstImporter.ImportProjectFile(
-                System.String.Join("#", wxsFile), projectNameObject as string, System.Guid.Empty, true, string.Empty, string.Empty, true));
+                System.String.Join("#", wxsFiles), projectNameObject as string, System.Guid.Empty, true, string.Empty, string.Empty, true));
             
             // after the conversion is done, we have to close the project and delete it from the solution 
             ErrorHandler.ThrowOnFailure(mSolution.CloseSolutionElement(
