@@ -318,14 +318,14 @@ namespace Selbedex.AdvInstVSIntegration
             if (ProjectMgr != null)
             {
                 string value = null;
-                bool check = true;
+                bool resetCache = true;
                 for (int i = 0; i < mProjectConfigs.Length; i++)
                 {
                     // Get Value returns "" when it finds nothing -- we need to be carefull about blindly using this return value
-                    string currentValue = mProjectConfigs[i].GetConfigurationProperty(propertyName, check);
+                    string currentValue = mProjectConfigs[i].GetConfigurationProperty(propertyName, resetCache);
                     // The flag is true for the first configuration only, so whatever it triggers
                     // happens once per call rather than once per configuration.
-                    check = false;
+                    resetCache = false;
                     // In the case where a config returns a null property don't do a .Trim on it as it will raise an exception
                     if (currentValue != null)
                     {
