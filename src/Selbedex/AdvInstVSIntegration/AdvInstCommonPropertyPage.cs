@@ -149,10 +149,10 @@ namespace Selbedex.AdvInstVSIntegration
 
             // Only the first rectangle is used. Width and height come from right minus left and
             // bottom minus top, e.g. 10..310 gives 300.
-            RECT r = arrRect[0];
+            RECT rect = arrRect[0];
 
-            this.Control.Location = new Point(r.left, r.top);
-            this.Control.Size = new Size(r.right - r.left, r.bottom - r.top);
+            this.Control.Location = new Point(rect.left, rect.top);
+            this.Control.Size = new Size(rect.right - rect.left, rect.bottom - rect.top);
         }
 
         /// <summary>
