@@ -41,13 +41,13 @@ namespace Selbedex.AdvInstVSIntegration
                 return VSConstants.E_INVALIDARG;
             }
             
-            string prevOutputAppId   = GetConfigProperty( AdvInstDebugPropertyPageTag.DebugAppId.ToString() );
-            string prevOutputArch    = GetConfigProperty( AdvInstDebugPropertyPageTag.DebugArchitecture.ToString() );
+            string prevDebugAppId   = GetConfigProperty( AdvInstDebugPropertyPageTag.DebugAppId.ToString() );
+            string prevDebugArch    = GetConfigProperty( AdvInstDebugPropertyPageTag.DebugArchitecture.ToString() );
 
             // The comparison ignores case, so a change only in letter case counts as no change and
             // is not saved. Both values are written when either one differs.
-            if (( string.Compare( prevOutputAppId,   mControl.DebugAppId, true) != 0 ) || 
-                ( string.Compare( prevOutputArch,    mControl.DebugArchitecture, true) != 0 ))
+            if (( string.Compare( prevDebugAppId,   mControl.DebugAppId, true) != 0 ) || 
+                ( string.Compare( prevDebugArch,    mControl.DebugArchitecture, true) != 0 ))
             {
                 SetConfigProperty(AdvInstDebugPropertyPageTag.DebugAppId.ToString(), mControl.DebugAppId);
                 SetConfigProperty(AdvInstDebugPropertyPageTag.DebugArchitecture.ToString(), mControl.DebugArchitecture);
