@@ -98,7 +98,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// </summary>
         private List<IUwpApplication> GetConfigUwpApps()
         {
-            List<IUwpApplication> retValue = new List<IUwpApplication>();
+            List<IUwpApplication> uwpApps = new List<IUwpApplication>();
             var projectNode = ProjectMgr as Selbedex.AdvInstVSIntegration.VsIntegration.AdvInstProjectNode;
             if (projectNode != null)
             {
@@ -112,12 +112,12 @@ namespace Selbedex.AdvInstVSIntegration
                         var uwpPackage = advinstProject.GetBuildUwpPackage(build);
                         if (uwpPackage != null)
                         {
-                            retValue.AddRange(uwpPackage.Applications);
+                            uwpApps.AddRange(uwpPackage.Applications);
                         }
                     }
                 }
             }
-            return retValue;
+            return uwpApps;
         }
     }
 }
