@@ -93,10 +93,10 @@ namespace Selbedex.AdvInstVSIntegration
             // Doubled backslashes are collapsed to one before the path is made relative, so
             // C:\\Out becomes C:\Out; the first character is kept, so a share path keeps its
             // leading \\.
-            string advProjPath = aOriginalPath.Substring(0, 1) + aOriginalPath.Substring(1).Replace("\\\\", "\\");
+            string normalizedPath = aOriginalPath.Substring(0, 1) + aOriginalPath.Substring(1).Replace("\\\\", "\\");
             // The base is the folder that holds the project file, taken from ProjectMgr.Url.
-            string currentDirectory = System.IO.Path.GetDirectoryName(ProjectMgr.Url);
-            return AiUtils.GetRelativePath(advProjPath, currentDirectory);
+            string projectDirectory = System.IO.Path.GetDirectoryName(ProjectMgr.Url);
+            return AiUtils.GetRelativePath(normalizedPath, projectDirectory);
         }
     }
 }
