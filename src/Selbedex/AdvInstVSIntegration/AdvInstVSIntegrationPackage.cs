@@ -119,7 +119,7 @@ namespace Selbedex.AdvInstVSIntegration
         {
             if (typeof(SAdvInstImporter) == serviceType)
             {
-                return (object)new AdvInstImporter(this);
+                return new AdvInstImporter(this);
             }
             else
             {
