@@ -166,9 +166,9 @@ namespace Selbedex.ProjectEditor
                 // that is already open.
                 return VSConstants.VS_E_INCOMPATIBLEDOCDATA;
             }
-            object propName;
+            object extObject;
             // the ref object is the whole project, but we need the specific item for that path -> the xml file
-            pvHier.GetProperty(itemid, (int)Microsoft.VisualStudio.Shell.Interop.__VSHPROPID.VSHPROPID_ExtObject, out propName);                       
+            pvHier.GetProperty(itemid, (int)Microsoft.VisualStudio.Shell.Interop.__VSHPROPID.VSHPROPID_ExtObject, out extObject);                       
 
             // A new pane is built for every call. No pane is cached or shared between documents.
             EditorPane pPane = new EditorPane(mEditorPackage, pvHier, itemid);
