@@ -149,10 +149,10 @@ namespace Selbedex.AdvInstVSIntegration
 
             // Only the first rectangle is used. Width and height come from right minus left and
             // bottom minus top, e.g. 10..310 gives 300.
-            RECT r = arrRect[0];
+            RECT rect = arrRect[0];
 
-            this.Control.Location = new Point(r.left, r.top);
-            this.Control.Size = new Size(r.right - r.left, r.bottom - r.top);
+            this.Control.Location = new Point(rect.left, rect.top);
+            this.Control.Size = new Size(rect.right - rect.left, rect.bottom - rect.top);
         }
 
         /// <summary>
@@ -318,14 +318,14 @@ namespace Selbedex.AdvInstVSIntegration
             if (ProjectMgr != null)
             {
                 string value = null;
-                bool check = true;
+                bool resetCache = true;
                 for (int i = 0; i < mProjectConfigs.Length; i++)
                 {
                     // Get Value returns "" when it finds nothing -- we need to be carefull about blindly using this return value
-                    string currentValue = mProjectConfigs[i].GetConfigurationProperty(propertyName, check);
+                    string currentValue = mProjectConfigs[i].GetConfigurationProperty(propertyName, resetCache);
                     // The flag is true for the first configuration only, so whatever it triggers
                     // happens once per call rather than once per configuration.
-                    check = false;
+                    resetCache = false;
                     // In the case where a config returns a null property don't do a .Trim on it as it will raise an exception
                     if (currentValue != null)
                     {
