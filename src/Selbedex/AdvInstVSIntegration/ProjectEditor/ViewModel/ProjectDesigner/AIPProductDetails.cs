@@ -45,7 +45,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         private string mProductCode = string.Empty;
         private string mUpgradeCode = string.Empty;
 
-        private void ProductDetailsUpdated(object s, ProjectEventArgs e)
+        private void ProductDetailsUpdated(object sender, ProjectEventArgs e)
         {
             Refresh();
         }

@@ -52,7 +52,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             }
         }
 
-        private void AipBuildUpdated(object aFileNode, AipBuildEventArgs e)
+        private void AipBuildUpdated(object sender, AipBuildEventArgs e)
         {
             // Events for other builds are ignored by comparing Ids, because every build view model
             // hears every build update.

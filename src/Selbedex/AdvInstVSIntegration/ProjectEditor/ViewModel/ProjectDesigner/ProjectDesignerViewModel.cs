@@ -112,7 +112,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             this.Project.DialogsUpdated += DialogsUpdated;
         }
 
-        private void DialogsUpdated(object aFileNode, ProjectEventArgs e)
+        private void DialogsUpdated(object sender, ProjectEventArgs e)
         {
             this.Dialogs = e.Project.DialogsSequences
                         .Select(d => new DialogSequenceVM(d))
@@ -183,7 +183,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             WindowHelper.ShowModal(dlgLic, intPtr);
         }
 
-        void BuildsUpdated(object aFileNode, BuildsEventArgs e)
+        void BuildsUpdated(object sender, BuildsEventArgs e)
         {
             // Adds builds not yet listed, limited to supported types; the initial placeholder
             // whose Id no longer matches is removed below.
@@ -215,7 +215,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                                         (AvailableBuilds.Count > 0 ? AvailableBuilds[0] : null);
         }
 
-        void BuildCreated(object aFileNode, AipBuildEventArgs e)
+        void BuildCreated(object sender, AipBuildEventArgs e)
         {
             var buildVM = new BuildViewModel(mDataProvider, e.Build);
             this.AvailableBuilds.Add(buildVM);
