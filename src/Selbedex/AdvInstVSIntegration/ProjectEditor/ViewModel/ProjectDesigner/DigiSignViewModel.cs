@@ -121,7 +121,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             get
             {
                 return this.mDataProvider != null && mDataProvider.AdvinstProject != null
-                       && (object)mDataProvider.AdvinstProject.DigiSignTrustedSigning != null;
+                       && mDataProvider.AdvinstProject.DigiSignTrustedSigning != null;
             }
         }
 
