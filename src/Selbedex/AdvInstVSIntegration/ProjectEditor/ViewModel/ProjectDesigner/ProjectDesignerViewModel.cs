@@ -48,7 +48,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
 
         public Boolean DisplayOnlyUwpViews
         {
-            get { return this.SelectedBuild != null && SelectedBuild.Type == 7; }
+            get { return this.SelectedBuild != null && SelectedBuild.Type == AdvInstConsts.UWPBUILDTYPE; }
         }
 
         public int SelectedViewIndex { get; set; }
