@@ -48,9 +48,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
             if (aBitmap == null)
                 return;
             // The image source copies the GDI bitmap, whose handle is deleted then.
-            var HICON = aBitmap.GetHbitmap();
-            ProjectIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(HICON, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            ExtUtils.IconExtractor.NativeMethods.DeleteObject(HICON);
+            var hBitmap = aBitmap.GetHbitmap();
+            ProjectIcon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            ExtUtils.IconExtractor.NativeMethods.DeleteObject(hBitmap);
         }
 
         public List<ProjectOutputGroupNode> OutputGroupNodes
