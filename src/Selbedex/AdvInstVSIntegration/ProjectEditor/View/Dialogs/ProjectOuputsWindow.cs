@@ -26,13 +26,6 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
 {
     public sealed partial class ProjectOuputsWindow : Microsoft.VisualStudio.PlatformUI.DialogWindow, IDisposable
     {
-        #region Constants
-        private const int SOK = /* S_OK */ 0;
-        private const uint VSITEMIDNIL = /* (uint)VSConstants.VSITEMID.Nil */ 0xFFFFFFFF;
-        private const uint VSITEMIDROOT = /* (uint)VSConstants.VSITEMID.Root */ 0xFFFFFFFE;
-        private const int IMAGENONE = /* (int)_VSTREEDISPSPECIALIMAGEINDEX.TDSII_NO_IMAGE */ -1;
-        #endregion
-
         #region Fields
 
         private IProjectOutputsManager mAdvinstManager;
@@ -280,13 +273,13 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                 return null;
             }
 
-            var lIconHandle = GetIconWithImageList(lHierarchy, VSITEMIDROOT);
+            var lIconHandle = GetIconWithImageList(lHierarchy, VSConstants.VSITEMID_ROOT);
             // The image list and the shell hand over icons of our own; the hierarchy keeps its own.
             var lOwnsIcon = lIconHandle != IntPtr.Zero;
             if (lIconHandle == IntPtr.Zero)
             {
                 // Try to get the icon the "old" way.
-                lIconHandle = this.GetIconWithoutImageList(lHierarchy, VSITEMIDROOT);
+                lIconHandle = this.GetIconWithoutImageList(lHierarchy, VSConstants.VSITEMID_ROOT);
                 if (lIconHandle == IntPtr.Zero)
                 {
                     // Get the icon for the file.
@@ -320,7 +313,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
             IntPtr icon = IntPtr.Zero;
             // see if we can get the image list
             object oIvsImageList = null;
-            if (hierarchy.GetProperty(VSITEMIDROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out oIvsImageList) == VSConstants.S_OK)
+            if (hierarchy.GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_IconImgList, out oIvsImageList) == VSConstants.S_OK)
             {
                 // The image list handle comes back boxed as a number and is widened to 64 bits
                 // before being turned into a pointer.
