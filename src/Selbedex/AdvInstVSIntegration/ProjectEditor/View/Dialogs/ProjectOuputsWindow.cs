@@ -392,9 +392,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            CheckBox lCheckbox = (CheckBox)sender;
-
-            if (!(sender is CheckBox lCheckBox) || !(lCheckBox.DataContext is PublishProjectOutputGroupNode lPortableOutput))
+            if (!(sender is CheckBox lCheckBox) || !(lCheckBox.DataContext is PublishProjectOutputGroupNode lPublishOutput))
             {
                 return;
             }
@@ -411,11 +409,11 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                     MessageBoxButton.OK,
                     MessageBoxImage.Asterisk);
 
-                lCheckbox.IsChecked = false;
+                lCheckBox.IsChecked = false;
                 return;
             }
 
-            if (!lPortableOutput.PublishProfiles.Any())
+            if (!lPublishOutput.PublishProfiles.Any())
             {
                 if (MessageBox.Show(
                         AppResources.NoFolderProfilesQuestion,
@@ -431,7 +429,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                     if (lSp.GetService(typeof(EnvDTE.DTE)) is EnvDTE.DTE lDte)
                     {
                         (lDte as EnvDTE80.DTE2).ToolWindows.SolutionExplorer.Parent.Activate();
-                        AdvInstAutomationUtil.FindSolutionExplorerProject(lSp, lPortableOutput.ProjectNode.Project.Id).Select(
+                        AdvInstAutomationUtil.FindSolutionExplorerProject(lSp, lPublishOutput.ProjectNode.Project.Id).Select(
                             EnvDTE.vsUISelectionType.vsUISelectionTypeSelect);
 
                         lDte.ExecuteCommand("Build.PublishSelection", string.Empty);
@@ -439,7 +437,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                 }
                 else
                 {
-                    lCheckbox.IsChecked = false;
+                    lCheckBox.IsChecked = false;
                 }
 
                 return;
