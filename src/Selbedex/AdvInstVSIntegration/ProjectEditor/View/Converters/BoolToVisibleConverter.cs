@@ -22,8 +22,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Converters
         {
             // A parameter of "0" inverts the mapping. For example, true with no parameter gives
             // Visible, and true with "0" gives Collapsed.
-            bool hideElem = (parameter != null && parameter.Equals("0")) ^ (bool)value;
-            return hideElem ? Visibility.Visible : Visibility.Collapsed;
+            bool showElem = (parameter != null && parameter.Equals("0")) ^ (bool)value;
+            return showElem ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
