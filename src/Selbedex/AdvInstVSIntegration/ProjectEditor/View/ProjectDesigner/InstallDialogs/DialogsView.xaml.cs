@@ -76,7 +76,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner.Insta
         void LoadDialogsSequence(TreeViewItem sequenceRoot, String[] dialogNames)
         {
             // A null Dialogs array throws here; an empty one gives a root with no children.
-            foreach (String iter in dialogNames)
+            foreach (String dialogName in dialogNames)
             {
                 TreeViewItem child = new TreeViewItem
                 {
@@ -87,7 +87,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner.Insta
                 // font.
                 child.Header = new DialogsViewItem
                 {
-                    Text = iter,
+                    Text = dialogName,
                     FontWeight = FontWeights.Normal
                 };
 
