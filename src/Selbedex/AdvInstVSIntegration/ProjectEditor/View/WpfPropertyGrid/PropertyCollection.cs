@@ -8,19 +8,19 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 	{
 		/// <summary>
 		/// Only browsable descriptors that match a public property on the runtime type are added.
-		/// aIsReadOnly applies to every entry, and a null obj throws.
+		/// aIsReadOnly applies to every entry, and a null aOwner throws.
 		/// </summary>
-		public PropertyCollection(object obj, bool aIsReadOnly = false) : base()
+		public PropertyCollection(object aOwner, bool aIsReadOnly = false) : base()
 		{
-			System.Type objType = obj.GetType();
-			foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(obj))
+			System.Type ownerType = aOwner.GetType();
+			foreach (PropertyDescriptor descriptor in TypeDescriptor.GetProperties(aOwner))
 			{
 				if (descriptor.IsBrowsable)
 				{
-					PropertyInfo prInfo = objType.GetProperty(descriptor.Name);
+					PropertyInfo prInfo = ownerType.GetProperty(descriptor.Name);
 					if (null != prInfo)
 					{
-						PropertyData pdata = new PropertyData(obj, prInfo, descriptor);
+						PropertyData pdata = new PropertyData(aOwner, prInfo, descriptor);
 						pdata.IsReadOnly = aIsReadOnly;
 						this.Add(pdata);
 					}
