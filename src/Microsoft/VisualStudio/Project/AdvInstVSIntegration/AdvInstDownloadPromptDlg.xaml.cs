@@ -79,7 +79,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             
             var shell = mServiceProvider.GetService(typeof(SVsUIShell)) as IVsUIShell5;
             Guid colorCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
-            uint themeToolWindowBackground = shell.GetThemedColor(ref colorCategory, "ToolWindowBackground", 0);
+            uint themeToolWindowBackground = shell.GetThemedColor(ref colorCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);
 
             mThemedImage = VsThemeUtil.GetInvertedBitmap(shell, mThemedImage, System.Drawing.Color.Black, themeToolWindowBackground);                        
         }
