@@ -61,7 +61,7 @@ namespace Selbedex.AdvInstVSIntegration
         private AdvInstConvertCmd mConvertCmd;
 
         // Created on first use and kept for the package's lifetime.
-        private IVsOutputWindowPane mAiOuputWindowPane;
+        private IVsOutputWindowPane mAiOutputWindowPane;
         #endregion
 
         #region AI project construction and initialization
@@ -153,7 +153,7 @@ namespace Selbedex.AdvInstVSIntegration
             {
                 // The pane is created once; when the output window service is missing, null is
                 // returned and the next call tries again.
-                if (mAiOuputWindowPane == null)
+                if (mAiOutputWindowPane == null)
                 {
                     IVsOutputWindow outWindow = GetService(typeof(SVsOutputWindow)) as IVsOutputWindow;
                     if (outWindow != null)
@@ -167,10 +167,10 @@ namespace Selbedex.AdvInstVSIntegration
                             1,
                             0);
 
-                        outWindow.GetPane(ref guidAiPane, out mAiOuputWindowPane);
+                        outWindow.GetPane(ref guidAiPane, out mAiOutputWindowPane);
                     }
                 }
-                return mAiOuputWindowPane;
+                return mAiOutputWindowPane;
             }
         }
 

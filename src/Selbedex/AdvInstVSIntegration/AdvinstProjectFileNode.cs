@@ -66,7 +66,7 @@ namespace Selbedex.AdvInstVSIntegration
             mOutputsManager = new AdvInstProjectOutputsManager(Url, rootNode.Site, this);
             mOutputsManager.ProjectOutputChanged += ProjectOutputChangeEventHandler;
 
-            InitConfigPlatformEnvets(Dte);
+            InitConfigPlatformEvents(Dte);
             InitChangeFileEventsListener();
             SetBuildAction();
 
@@ -181,7 +181,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// The DTE command events for the solution configuration and platform boxes are looked up
         /// once here. The events are hooked only while the engine is Ready.
         /// </summary>
-        private void InitConfigPlatformEnvets(DTE aDte)
+        private void InitConfigPlatformEvents(DTE aDte)
         {
             var cmdGroupGuidStr = typeof(VSConstants.VSStd97CmdID).GUID.ToString("B");
             var cmdGroupGuidStr2K = typeof(VSConstants.VSStd2KCmdID).GUID.ToString("B");
@@ -304,10 +304,10 @@ namespace Selbedex.AdvInstVSIntegration
             {
                 return (int)OleConstants.OLECMDERR_E_NOTSUPPORTED;
             }
-            var advinsNode = (Parent as AdvInstProjectNode);
+            var advinstNode = (Parent as AdvInstProjectNode);
             if (cmdGroup == GuidList.GuidAdvInstVSCmdSet && cmd == kCmdIdEditInAi)
             {
-                if (advinsNode != null && advinsNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
+                if (advinstNode != null && advinstNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
                 {
                     SaveSafe();
                 }
@@ -317,7 +317,7 @@ namespace Selbedex.AdvInstVSIntegration
 
             if (cmdGroup == VsMenus.GuidStandardCommandSet97 && cmd == (uint)VSConstants.VSStd97CmdID.Open && IsAipFile && AdvinstProject != null && !AdvinstProject.ProjectObject.IsMsiPackage)
             {
-                if (advinsNode != null && advinsNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
+                if (advinstNode != null && advinstNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
                 {
                     SaveSafe();
                 }
@@ -329,7 +329,7 @@ namespace Selbedex.AdvInstVSIntegration
             {
                 if (!AdvinstProject.ProjectObject.IsMsiPackage)
                 {
-                    if (advinsNode != null && advinsNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
+                    if (advinstNode != null && advinstNode.AdvinstCurrentState == AIPathFromRegistry.AdvinstState.Ready)
                     {
                         SaveSafe();
                     }
@@ -931,7 +931,7 @@ namespace Selbedex.AdvInstVSIntegration
             else
             {
                 UnregisterAdvinstConfigPlatformEvents();
-                DistroyAdvinstProjectObject(rootNode);
+                DestroyAdvinstProjectObject(rootNode);
             }
         }
 
@@ -967,7 +967,7 @@ namespace Selbedex.AdvInstVSIntegration
         /// null check so it is always detached. The ProjectSaved and ProjectModified lambdas are
         /// never removed; they die with the extender, which is dropped here.
         /// </summary>
-        private void DistroyAdvinstProjectObject(AdvInstProjectNode aRootNode)
+        private void DestroyAdvinstProjectObject(AdvInstProjectNode aRootNode)
         {
             aRootNode.AdvinstBeforeBuild -= BeforeBuildAiProj;
 

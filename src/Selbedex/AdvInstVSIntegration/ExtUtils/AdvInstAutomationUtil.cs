@@ -143,11 +143,11 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         /// Compares the kind GUID case-insensitively because Kind strings can differ in letter
         /// case.
         /// </summary>
-        private static bool IsProjectUnmodeled(EnvDTE.Project aProkect)
+        private static bool IsProjectUnmodeled(EnvDTE.Project aProject)
         {
             const string kUnmodeledProjectKind = "{67294A52-A4F0-11D2-AA88-00C04F688DDE}";
             return string.Compare(kUnmodeledProjectKind,
-                                  aProkect.Kind, StringComparison.OrdinalIgnoreCase) == 0;
+                                  aProject.Kind, StringComparison.OrdinalIgnoreCase) == 0;
         }
 
 

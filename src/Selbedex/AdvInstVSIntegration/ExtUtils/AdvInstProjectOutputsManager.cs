@@ -76,9 +76,9 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         /// <summary>
         /// Looks up the hierarchy's project kind and defers to CanImportProjectKind.
         /// </summary>
-        public static bool CanImportProject(IVsHierarchy aProjHierachy)
+        public static bool CanImportProject(IVsHierarchy aProjHierarchy)
         {
-            return CanImportProjectKind(AdvInstAutomationUtil.GetProjectKind(aProjHierachy));
+            return CanImportProjectKind(AdvInstAutomationUtil.GetProjectKind(aProjHierarchy));
         }
         /// <summary>
         /// CPS projects get only PublishOutput, and web sites or web applications get only

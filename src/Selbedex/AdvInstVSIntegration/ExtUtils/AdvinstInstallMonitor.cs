@@ -28,7 +28,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         /// Verbatim strings keep the doubled backslashes, so the path holds "\\" between parts; the
         /// same text feeds both the WQL query and OpenSubKey.
         /// </summary>
-        private const string kUninstalKey = @"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
+        private const string kUninstallKey = @"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
         private const string kWowUninstallKey = @"SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
 
         private const string kWqlQueryTemplate = "SELECT * FROM RegistryKeyChangeEvent WHERE Hive = 'HKEY_LOCAL_MACHINE' AND KeyPath = '{0}'";
@@ -42,8 +42,8 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         /// On 64-bit Windows only the WOW6432Node view is watched, so 64-bit-only entries are not
         /// seen.
         /// </summary>
-        private string mUninstallKey = Environment.Is64BitOperatingSystem ? kWowUninstallKey : kUninstalKey;
-        private List<AdvinstUninstallRegData> mUninstallKeyBaseSnaphot = new List<AdvinstUninstallRegData>();
+        private string mUninstallKey = Environment.Is64BitOperatingSystem ? kWowUninstallKey : kUninstallKey;
+        private List<AdvinstUninstallRegData> mUninstallKeyBaseSnapshot = new List<AdvinstUninstallRegData>();
         ManagementEventWatcher mUninstallKeyWatcher = new ManagementEventWatcher();
 
         public AdvinstInstallMonitor()
@@ -52,7 +52,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             mUninstallKeyWatcher.Query = new WqlEventQuery(string.Format(kWqlQueryTemplate, mUninstallKey));
 
             // callback for registry changes
-            mUninstallKeyWatcher.EventArrived += HandleUnstallKeyEvent;
+            mUninstallKeyWatcher.EventArrived += HandleUninstallKeyEvent;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             // The watcher starts before the baseline is taken, so a change in between can be
             // reported against an empty baseline.
             mUninstallKeyWatcher.Start();
-            mUninstallKeyBaseSnaphot = TakeSnapshot(Registry.LocalMachine, mUninstallKey);
+            mUninstallKeyBaseSnapshot = TakeSnapshot(Registry.LocalMachine, mUninstallKey);
         }
 
         /// <summary>
@@ -72,20 +72,20 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         public void Stop()
         {
             mUninstallKeyWatcher.Stop();
-            mUninstallKeyBaseSnaphot.Clear();
+            mUninstallKeyBaseSnapshot.Clear();
         }
 
         /// <summary>
         /// Registry change callback
         /// </summary>
-        void HandleUnstallKeyEvent(object sender, EventArrivedEventArgs e)
+        void HandleUninstallKeyEvent(object sender, EventArrivedEventArgs e)
         {
             // compare changes
             List<AdvinstUninstallRegData> newState = TakeSnapshot(Registry.LocalMachine, mUninstallKey);
             // Except compares the struct by value, so a changed DisplayVersion shows as one
             // uninstall plus one install.
-            List<AdvinstUninstallRegData> installed = newState.Except(mUninstallKeyBaseSnaphot).ToList();
-            List<AdvinstUninstallRegData> unInstalled = mUninstallKeyBaseSnaphot.Except(newState).ToList();
+            List<AdvinstUninstallRegData> installed = newState.Except(mUninstallKeyBaseSnapshot).ToList();
+            List<AdvinstUninstallRegData> unInstalled = mUninstallKeyBaseSnapshot.Except(newState).ToList();
 
             // notify of changes
             foreach (var eachInstall in installed)
@@ -95,7 +95,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
                 AdvinstUninstalled(this, new AdvinstInstallEventArgs(eachUninstall.Version));
 
             // the next change is compared with this state
-            mUninstallKeyBaseSnaphot = newState;
+            mUninstallKeyBaseSnapshot = newState;
 
         }
 

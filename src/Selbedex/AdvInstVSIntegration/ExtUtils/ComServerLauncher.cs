@@ -182,14 +182,14 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             RegisterComProxy(serverPath);
             // Runs after proxy registration so creating the COM test object can marshal through
             // the proxy.
-            EnusureServerInitialized(SERVERTIMEOUT);
+            EnsureServerInitialized(SERVERTIMEOUT);
         }
 
         /// <summary>
         /// Starts the server at an explicit path without tracking it as CurrentServer or killing
         /// other servers.
         /// </summary>
-        public void LaunchServerFomPath(string aServerPath)
+        public void LaunchServerFromPath(string aServerPath)
         {
             Process.Start(new ProcessStartInfo(aServerPath, STARTCOMSERVERARG));
 
@@ -197,7 +197,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
             string proxyLibPath = Path.Combine(Path.GetDirectoryName(aServerPath), PROXYLIB);
             RegisterComProxy(proxyLibPath);
 
-            EnusureServerInitialized(SERVERTIMEOUT);
+            EnsureServerInitialized(SERVERTIMEOUT);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Selbedex.AdvInstVSIntegration.ExtUtils
         /// polls every 200 ms after a 500 ms warm-up. With a 10000 ms timeout this is about 50
         /// attempts before the COMException is rethrown.
         /// </summary>
-        private void EnusureServerInitialized(int aTimeOut)
+        private void EnsureServerInitialized(int aTimeOut)
         {
             Thread.Sleep(SERVER_INIT_DELAY);
             int lCheckerTime = 0;

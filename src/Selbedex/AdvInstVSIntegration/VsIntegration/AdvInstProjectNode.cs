@@ -269,7 +269,7 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 			if (!string.IsNullOrEmpty(GetProjectProperty("ImportPath", false)))
 			{
 				var projects = AdvInstAutomationUtil.GetAllProjects(mPackage);
-				fileNode.AdvinstProject.SyncronizeProjects(projects);
+				fileNode.AdvinstProject.SynchronizeProjects(projects);
 				SetProjectProperty("ImportPath", null);
 			}
 		}
@@ -751,12 +751,12 @@ namespace Selbedex.AdvInstVSIntegration.VsIntegration
 		public event AdvinstStateEventHandler AdvinstStateChanging;
 		public event AdvinstStateEventHandler AdvinstStateChanged;
 
-		internal static int MProjecNodeImageOffset;
+		internal static int ProjectNodeImageOffset;
 		private void InitializeImageList()
 		{
 			// The offset is the count before any images are added, so the project images start
 			// right after the base images in the merged list.
-			MProjecNodeImageOffset = ImageHandler.ImageList.Images.Count;
+			ProjectNodeImageOffset = ImageHandler.ImageList.Images.Count;
             var uiShell = Site.GetService(typeof(SVsUIShell)) as IVsUIShell5;
             var colorCategory = new Guid("624ed9c3-bdfd-41fa-96c3-7c824ea32e3d");
             var backgroundColor = uiShell.GetThemedColor(ref colorCategory, "ToolWindowBackground", (uint)__THEMEDCOLORTYPE.TCT_Background);

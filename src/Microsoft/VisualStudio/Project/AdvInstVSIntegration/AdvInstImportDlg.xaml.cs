@@ -13,7 +13,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
     /// </summary>
     public partial class AdvInstImportDlg : Window
     {
-        private List<Tuple<CheckBox, IVsHierarchy>> mCkeckboxList;
+        private List<Tuple<CheckBox, IVsHierarchy>> mCheckboxList;
         private List<IVsHierarchy> mProjectList;
         private IVsSolution mSolution;
         private IVsUIShell mVsUiShell;
@@ -27,14 +27,14 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
             mVsUiShell = aVsUiShell;
             mProjectList = aProjectsList;
             mSolution = aSolution;
-            mCkeckboxList = new List<Tuple<CheckBox, IVsHierarchy>>();
+            mCheckboxList = new List<Tuple<CheckBox, IVsHierarchy>>();
 
             InitializeComponent();
 
             foreach(IVsHierarchy project in mProjectList)
             {
-                mCkeckboxList.Add(new Tuple<CheckBox, IVsHierarchy>(new CheckBox(), project));
-                Tuple<CheckBox, IVsHierarchy> checkBoxLast = mCkeckboxList.Last();
+                mCheckboxList.Add(new Tuple<CheckBox, IVsHierarchy>(new CheckBox(), project));
+                Tuple<CheckBox, IVsHierarchy> checkBoxLast = mCheckboxList.Last();
 
                 string uniqueName;
 
@@ -52,7 +52,7 @@ namespace Microsoft.VisualStudio.Project.AdvInstVSIntegration
         {
             // Loops over the checkbox pairs rather than mProjectList, so removing items from the
             // project list during the loop is allowed.
-            foreach(Tuple<CheckBox, IVsHierarchy> projectCheckbox in mCkeckboxList)
+            foreach(Tuple<CheckBox, IVsHierarchy> projectCheckbox in mCheckboxList)
             {
                 if(projectCheckbox.Item1.IsChecked.Value == false)
                 {

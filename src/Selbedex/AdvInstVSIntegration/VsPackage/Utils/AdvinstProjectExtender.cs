@@ -267,13 +267,13 @@ namespace Selbedex.AdvInstVSIntegration.VsPackage.Utils
         /// corresponding to the data available in the framework
         /// </summary>
         /// <param name="aServiceProvider"></param>
-        /// <param name="aOutputsManger"></param>
-        public AdvinstProjectExtender(IServiceProvider aServiceProvider, IProjectOutputsManager aOutputsManger)
+        /// <param name="aOutputsManager"></param>
+        public AdvinstProjectExtender(IServiceProvider aServiceProvider, IProjectOutputsManager aOutputsManager)
         {
             ProjectObject = new AdvinstProject();
             DigiSign = ProjectObject as IDigitalSignature;
             ServiceProvider = aServiceProvider;
-            OutputsManager = aOutputsManger;
+            OutputsManager = aOutputsManager;
         }
 
         #region project props
@@ -641,7 +641,7 @@ namespace Selbedex.AdvInstVSIntegration.VsPackage.Utils
         /// Synchronize the projects in the current solution.
         /// </summary>
         /// <param name="aProjects"></param>
-        public void SyncronizeProjects(IEnumerable<Project> aProjects = null)
+        public void SynchronizeProjects(IEnumerable<Project> aProjects = null)
         {
             //get all UWP builds
             IEnumerable<IAdvinstBuild> builds = ProjectObject.Builds.Where(b => b.Type == AppxBuildType);

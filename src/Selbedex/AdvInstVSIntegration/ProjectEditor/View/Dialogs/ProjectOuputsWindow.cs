@@ -77,10 +77,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.Dialogs
                         // First throws if the project has no PrimaryOutput group.
                         if(lOutputGroup.OutputName == "WebsiteOutput")
                         {    
-                            var lPrimaryOutpuGroup = lNewProject.AddOutputGroup("PrimaryOutput");
+                            var lPrimaryOutputGroup = lNewProject.AddOutputGroup("PrimaryOutput");
                             if(lOutputGroup.IsChecked)
                             {
-                                lPrimaryOutpuGroup.OutputFiles = lProject
+                                lPrimaryOutputGroup.OutputFiles = lProject
                                         .Project
                                         .OutputGroups
                                         .First(og => og.Name == "PrimaryOutput")

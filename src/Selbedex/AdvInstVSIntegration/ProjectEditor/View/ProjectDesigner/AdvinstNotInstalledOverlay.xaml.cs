@@ -33,9 +33,9 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.ProjectDesigner
             btnDownload.Content = "Installing...";
             btnDownload.IsEnabled = false;
 
-            bool installSucceded = await InstallAdvinst();
+            bool installSucceeded = await InstallAdvinst();
 
-            if (!installSucceded)
+            if (!installSucceeded)
             {
                 btnDownload.Content = AppResources.DownloadAndInstallBtn;
                 btnDownload.IsEnabled = true;

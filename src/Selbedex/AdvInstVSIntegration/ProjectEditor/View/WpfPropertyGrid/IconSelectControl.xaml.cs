@@ -37,7 +37,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 
 		private static void OnSelectedIconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			bool iconDisplayd = false;
+			bool iconDisplayed = false;
 			IconSelectControl ctrl = (IconSelectControl)d;
 			// Typed paths return here, leaving the text as typed and the preview unchanged.
 			if (ctrl.mUpdateGuard)
@@ -71,7 +71,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 						bimage.StreamSource = stream;
 						bimage.EndInit();
 						ctrl.IconShow.Source = bimage;
-						iconDisplayd = true;
+						iconDisplayed = true;
 					}
 				}
 			}
@@ -79,7 +79,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.View.WpfPropertyGrid
 
 			// Any path that is not an existing file clears both the image and the text. The guard
 			// is still set, so clearing the text does not write SelectedIcon.
-			if (!iconDisplayd)
+			if (!iconDisplayed)
 			{
 				ctrl.IconShow.Source = null;
 				ctrl.IconPathEditor.Text = string.Empty;

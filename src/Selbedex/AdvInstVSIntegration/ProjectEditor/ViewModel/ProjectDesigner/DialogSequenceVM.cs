@@ -11,10 +11,10 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         public string Name { get; private set; }
         public string[] Dialogs { get; private set; }
 
-        public DialogSequenceVM(IAdvinstDialogsSequence aDialogSquence)
+        public DialogSequenceVM(IAdvinstDialogsSequence aDialogSequence)
         {
-            Name = aDialogSquence.Name;
-            Dialogs = aDialogSquence.Dialogs;
+            Name = aDialogSequence.Name;
+            Dialogs = aDialogSequence.Dialogs;
         }
     }
 }

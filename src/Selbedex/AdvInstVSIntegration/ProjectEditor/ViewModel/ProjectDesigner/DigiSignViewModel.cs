@@ -36,7 +36,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
         private bool mIsFromStore = true;
         private bool mIsFromDisk;
         private bool mIsFromAzure;
-        private bool mIsFromDeviceGruard;
+        private bool mIsFromDeviceGuard;
         private bool mIsTrustedSigning;
         private List<CertificateViewModel> mCertificates = new List<CertificateViewModel>();
         private CertificateViewModel mSelectedCertificate;
@@ -198,21 +198,21 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             }
         }
 
-        public bool IsFromDeviceGruard
+        public bool IsFromDeviceGuard
         {
             get
             {
-                return this.mIsFromDeviceGruard;
+                return this.mIsFromDeviceGuard;
             }
             set
             {
-                if (mIsFromDeviceGruard == value)
+                if (mIsFromDeviceGuard == value)
                 {
                     return;
                 }
 
-                mIsFromDeviceGruard = value;
-                NotifyPropertyChanged("IsFromDeviceGruard");
+                mIsFromDeviceGuard = value;
+                NotifyPropertyChanged("IsFromDeviceGuard");
                 NotifyPropertyChanged("HasLocalCertificate");
             }
         }
@@ -789,7 +789,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
             this.IsFromStore = false;
             this.IsFromDisk = false;
             this.IsFromAzure = false;
-            this.IsFromDeviceGruard = false;
+            this.IsFromDeviceGuard = false;
             this.IsTrustedSigning = false;
 
             switch (digiSign.CertificateSource)
@@ -798,7 +798,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                     this.IsFromStore = false;
                     this.IsFromDisk = false;
                     this.IsFromAzure = false;
-                    this.IsFromDeviceGruard = false;
+                    this.IsFromDeviceGuard = false;
                     this.IsTrustedSigning = false;
                     break;
                 case CertificateSource.certsrcUsrSelStore:
@@ -843,7 +843,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                     CertificateVersion = digiSign.AzureCertificateVersion;
                     break;
                 case CertificateSource.certsrcDeviceGuard:
-                    IsFromDeviceGruard = true;
+                    IsFromDeviceGuard = true;
                     break;
                 case CertificateSource.certsrcTrustedSigning:
                     IsTrustedSigning = true;
@@ -960,7 +960,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner
                 digiSign.AzureCertificateVersion = CertificateVersion;
             }
 
-            if (IsFromDeviceGruard)
+            if (IsFromDeviceGuard)
             {
                 digiSign.CertificateSource = CertificateSource.certsrcDeviceGuard;
             }

@@ -421,13 +421,13 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
             // OutputGroupAdded are replaced by what the project reports.
             DirectoryMembers.Clear();
 
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.IniFiles).Select(f => new IniFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.XmlFiles).Select(f => new XmlFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.LibraryFiles).Select(f => new LibraryFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.TextUpdateFiles).Select(f => new TextUpdateFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.RemoveFiles).Select(f => new RemoveFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.TempFiles).Select(f => new RegularFile(f)));
-            DirectoryMembers.AddRange(GetBuildDirMembesViewModels(aProject.Shortcuts).Select(s => new ShortcutFile(s)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.IniFiles).Select(f => new IniFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.XmlFiles).Select(f => new XmlFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.LibraryFiles).Select(f => new LibraryFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.TextUpdateFiles).Select(f => new TextUpdateFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.RemoveFiles).Select(f => new RemoveFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.TempFiles).Select(f => new RegularFile(f)));
+            DirectoryMembers.AddRange(GetBuildDirMembers(aProject.Shortcuts).Select(s => new ShortcutFile(s)));
 
             var vsProjectOutputs = aProject.VsProjectOutputs.Select(f => new ProjectOutputFile(f));
             // These ids let plain files that are also project outputs be listed only once, as
@@ -437,19 +437,19 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
 
             // Regular files are added last and filtered by the output ids, so an output is never
             // listed twice.
-            var files = GetBuildDirMembesViewModels(aProject.Files).Select(f => new RegularFile(f))
+            var files = GetBuildDirMembers(aProject.Files).Select(f => new RegularFile(f))
                 .Where(f => !vsProjectOutputsIds.Contains(f.Id));
             DirectoryMembers.AddRange(files);
         }
 
         //-----------------------------------------------------------------------
         /// <summary>
-        /// Gets the build dir members view models.
+        /// Gets the build dir members.
         /// </summary>
         /// <typeparam name="TDirMember">The type of the file_ property.</typeparam>
         /// <param name="aDirMembers">The file_ property collection.</param>
         //-----------------------------------------------------------------------
-        private IEnumerable<TDirMember> GetBuildDirMembesViewModels<TDirMember>(IEnumerable<TDirMember> aDirMembers)
+        private IEnumerable<TDirMember> GetBuildDirMembers<TDirMember>(IEnumerable<TDirMember> aDirMembers)
             where TDirMember : IAdvinstDirMember
         {
             // Only members included in the build given by this.Object are shown, whatever the
