@@ -184,7 +184,7 @@ namespace AdvInstVSIntegration.Tests
                 pane.LoadDocData(aip.Url);
 
                 Assert.Equal(new[] { "INI Files app.ini APPDIR\\app.ini", "Files app.exe APPDIR\\app.exe" },
-                    files.DirectoryMembers.Select(m => m.Cathegory + " " + m.Name + " " + m.ProjectPath));
+                    files.DirectoryMembers.Select(m => m.Category + " " + m.Name + " " + m.ProjectPath));
             }
         }
 

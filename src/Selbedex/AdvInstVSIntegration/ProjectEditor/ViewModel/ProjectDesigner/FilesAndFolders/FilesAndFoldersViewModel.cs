@@ -29,7 +29,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
         /// Key categories
         /// </summary>
         //-----------------------------------------------------------------------
-        private const string GROUPSCATHEGORY = "Cathegory";
+        private const string GROUPSCATEGORY = "Category";
 
         //-----------------------------------------------------------------------
         /// <summary>
@@ -486,8 +486,8 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
 
             // Items are grouped by category first and then by output group. Each group key also
             // gets a sort, so the groups appear in a stable order.
-            view.GroupDescriptions.Add(new PropertyGroupDescription(GROUPSCATHEGORY));
-            view.SortDescriptions.Add(new SortDescription(GROUPSCATHEGORY, ListSortDirection.Descending));
+            view.GroupDescriptions.Add(new PropertyGroupDescription(GROUPSCATEGORY));
+            view.SortDescriptions.Add(new SortDescription(GROUPSCATEGORY, ListSortDirection.Descending));
 
             view.GroupDescriptions.Add(new PropertyGroupDescription(GROUPSOUTPUT));
             view.SortDescriptions.Add(new SortDescription(GROUPSOUTPUT, ListSortDirection.Descending));

@@ -5,17 +5,17 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
     /// <summary>
     /// A row of the Files and Folders list: a member of the installer project and the place it
     /// takes in the package (ProjectPath, e.g. "APPDIR\bin\app.exe"). The list groups the rows by
-    /// Cathegory and OutputGroupDisplay and sorts them by Name.
+    /// Category and OutputGroupDisplay and sorts them by Name.
     /// </summary>
     public abstract class DirectoryMember
     {
-        protected DirectoryMember(IAdvinstDirMember aMember, string aCathegory)
+        protected DirectoryMember(IAdvinstDirMember aMember, string aCategory)
         {
             Id = aMember.Id;
             Name = aMember.Name;
             SourcePath = aMember.SourcePath;
             ProjectPath = aMember.ProjectPath;
-            Cathegory = aCathegory;
+            Category = aCategory;
             OutputGroupDisplay = string.Empty;
         }
 
@@ -27,7 +27,7 @@ namespace Selbedex.AdvInstVSIntegration.ProjectEditor.ViewModel.ProjectDesigner.
 
         public string ProjectPath { get; private set; }
 
-        public string Cathegory { get; private set; }
+        public string Category { get; private set; }
 
         public string OutputGroupDisplay { get; protected set; }
     }
